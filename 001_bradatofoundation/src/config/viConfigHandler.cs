@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace bradato.foundation.config
+{
+  public class viConfigHandler
+  {
+    public viConfigHandler()
+    {
+    }
+
+    /// <summary>
+    /// Relative path, so it resolves against the current working directory, not the program folder.
+    /// </summary>
+    private static string _configurationPath = "App.Config";
+
+    /// <summary>
+    /// Allows the user to set the path to the .config file.
+    /// By default it is set to ./App.Config.
+    /// </summary>
+    public static string ConfigurationPath
+    {
+      get
+      {
+        return _configurationPath;
+      }
+
+      set
+      {
+        _configurationPath = value;	
+      }
+    }
+
+    /// <summary>
+    /// Takes in a String key value jkey and a String value val and writes it to the configuration file.
+    /// </summary>
+    public static void WriteString(String key, String val)
+    {
+      XmlDocument xml = new XmlDocument();
+      xml.XmlResolver = null;
+      String m_cpath = _configurationPath;
+
+      try
+      {
+        //See if the file by the name of configPath exists, if it doesn't create it from scratch.
+        if (! File.Exists(m_cpath))
+        {
+          using (StreamWriter tempADD = new StreamWriter(m_cpath))
+          {
+            tempADD.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
+            tempADD.WriteLine("<configuration>");
+            tempADD.WriteLine("  <appSettings>");
+            tempADD.WriteLine("  </appSettings>");
+            tempADD.WriteLine("</configuration>");
+
+            tempADD.Close();
+          }
+        }
+        //Load the configuration file
+        xml.Load(m_cpath);
+        //Update the value of the key with the new one.
+        XmlNode e = xml.SelectSingleNode("/configuration/appSettings/add[@key = '" + key + "']");
+
+        // An existing entry lacking a value attribute throws here and shows the error box.
+        if (e != null)
+          e.Attributes["value"].Value = val;
+        else
+        {
+          //if the Node (i.e. the Key in the section) does not already exist add it into the appSettings.
+          XmlNode tempNODE = xml.SelectSingleNode("/configuration/appSettings");
+          XmlNode newNODE = xml.CreateElement("add");
+          XmlAttribute keyValue = xml.CreateAttribute("key");
+          keyValue.Value = key;
+          XmlAttribute valVal = xml.CreateAttribute("value");
+          valVal.Value = val;
+
+          newNODE.Attributes.Append(keyValue);
+          newNODE.Attributes.Append(valVal);
+          tempNODE.AppendChild(newNODE);
+        }
+
+        // this removes the 8 leading patharackters of a file URL that are erroneously included.
+        if (m_cpath.StartsWith("file:///"))
+          m_cpath = m_cpath.Remove(0, 8);
+
+        //Save the file.
+        xml.Save(m_cpath);
+
+        xml = null;
+      }
+      catch (System.Exception)
+      {
+        // Failures are reported by a message box only; the caller gets no error back.
+        MessageBox.Show("Unable to save changes");
+
+        xml = null;
+      }
+    }
+
+    /// <summary>
+    /// Takes in a String key value jkey and an Integer value val and writes it to the configuration file.
+    /// </summary>
+    public static void WriteInt(String key, Int32 val)
+    {
+      WriteString(key, val.ToString());
+    }
+
+    /// <summary>
+    /// Takes in a String key value jkey and a Boolean value val and writes it to the configuration file.
+    /// </summary>
+    public static void WriteBool(String key, bool val)
+    {
+      WriteString(key, val.ToString());
+    }
+
+    /// <summary>
+    /// Takes in a String key value and returns the value associated with that key in the appSettings section
+    /// of the configuration file as a String.
+    /// </summary>
+    public static String ReadString(String key, String defaultValue)
+    {
+      XmlDocument xml = new XmlDocument();
+      xml.XmlResolver = null;
+      String robot_configPath = _configurationPath;
+
+      // A missing file gives the default without showing any message.
+      if (! File.Exists(_configurationPath))
+      {
+        return defaultValue;
+      }
+
+      try
+      {
+        xml.Load(robot_configPath);
+
+        XmlNode node = xml.SelectSingleNode("/configuration/appSettings/add[@key = '" + key + "']");
+
+        if (node != null)
+          return node.Attributes["value"].Value;
+
+        xml = null;
+      }
+      catch (System.Exception)
+      {
+        MessageBox.Show("Unable to load changes");
+
+        xml = null;
+      }
+      return defaultValue;
+    }
+
+    /// <summary>
+    /// Takes in a String key value and returns the value associated with that key in the appSettings section
+    /// of the configuration file as an Integer.
+    /// </summary>
+    public static Int32 ReadInt(String key, Int32 defaultValue)
+    {
+      String temp = ReadString(key, defaultValue.ToString());
+      // A stored value that is not a number throws here, since ReadString returns it unchanged.
+      return Int32.Parse(temp);
+    }
+
+    /// <summary>
+    /// Takes in a String key value and returns the value associated with that key in the appSettings section
+    /// of the configuration file as an Booleanc.
+    /// </summary>
+    public static bool ReadBool(String key, bool defaultValue)
+    {
+      String temp = ReadString(key, defaultValue.ToString());
+      // Expects "True" or "False" as written by WriteBool; other text throws.
+      return bool.Parse(temp);
+    }
+  }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace bradato.foundation.plugin
+{
+	/// <summary>
+	/// Caches assemblies, types and instances so repeated calls reuse one loaded assembly and one
+	/// shared object per type.
+	/// </summary>
+	public class viPluginEngine
+	{
+    private string m_strPluginDir;
+
+    private Hashtable m_assyTable = new Hashtable();
+    private Hashtable m_typeTable = new Hashtable();
+    private Hashtable m_objTable = new Hashtable();
+
+    public viPluginEngine()
+		{
+		}
+    
+    public viPluginEngine(string strPluginDir)
+    {
+      m_strPluginDir = strPluginDir;
+    }
+
+    public string PluginDir
+    {
+      get
+      {
+        return m_strPluginDir;
+      }
+
+      set
+      {
+        m_strPluginDir = value;
+      }
+    }
+
+    public Assembly LoadAssembly(string strAssembly)
+    {
+      if(m_assyTable.ContainsKey(strAssembly))
+        return (Assembly) m_assyTable[strAssembly];
+
+      // The name must be given without ".dll"; the folder comes from PluginDir with a backslash
+      // between.
+      Assembly assy = System.Reflection.Assembly.LoadFrom(m_strPluginDir + "\\" + strAssembly + ".dll");
+      m_assyTable.Add(strAssembly, assy);
+
+      return assy;
+    }
+
+    public System.Type LoadType(Assembly assy, string strType)
+    {
+      // Keyed by type name only, so two assemblies with the same type name share the first one
+      // loaded.
+      if(m_typeTable.ContainsKey(strType))
+        return (System.Type) m_typeTable[strType];
+
+      System.Type tp = assy.GetType(strType);
+      m_typeTable.Add(strType, tp);
+
+      return tp;
+    }
+
+    public object CreateInstance(Assembly assy, string fullName)
+    {
+      if(m_objTable.ContainsKey(fullName))
+        return (object) m_objTable[fullName];
+
+      // A null instance is still cached, so a failed creation keeps returning null.
+      object obj = assy.CreateInstance(fullName);
+      m_objTable.Add(fullName, obj);
+
+      return obj;
+    }
+  }
+}

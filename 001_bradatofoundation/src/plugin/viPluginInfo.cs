@@ -1,0 +1,69 @@
+using System;
+using System.Collections;
+using System.IO;
+
+namespace bradato.foundation.plugin
+{
+  /// <summary>
+  /// Lists add-in entry points as "assembly:type:method" strings, the same form the string
+  /// constructor of viPluginCall splits apart.
+  /// </summary>
+  public class viPluginInfo
+  {
+    private ArrayList m_arrPlugin = new ArrayList();
+
+    public viPluginInfo()
+    {
+    }
+
+    public ArrayList SearchDir(string strPluginDir)
+    {
+      // The same list is cleared and returned on every call, so a caller holding an earlier result
+      // sees it change.
+      m_arrPlugin.Clear();
+
+      // сканируем plugin parts на dll
+      string[] asslist = Directory.GetFiles(strPluginDir, "*.dll");
+
+      // для всех dll
+      foreach(string strAsmb in asslist)
+      {
+        // получаем имя файла
+        int j = strAsmb.LastIndexOf("\\");
+        // Drops the folder and the 4-character ".dll" suffix, e.g. "C:\p\Tools.dll" gives "Tools".
+        string strAssyName = strAsmb.Substring(j+1, strAsmb.Length - j - 5);
+
+        // подгружаем возможные сборки
+        System.Reflection.Assembly assy = System.Reflection.Assembly.LoadFrom(strAsmb);
+
+        // сканируем сборки в порисках типов плугинов
+        foreach(System.Reflection.Module modl in assy.GetLoadedModules())
+        {
+          Type[] atp = modl.GetTypes();
+
+          // для всех типов
+          foreach(System.Type tp in atp)
+          {
+            System.Reflection.MemberInfo[] memberInfos = tp.GetMembers();
+            foreach(System.Reflection.MemberInfo memberInfo in memberInfos)
+            {
+              if(memberInfo.MemberType == System.Reflection.MemberTypes.Method)
+              {
+                System.Reflection.MethodInfo methodInfo = (System.Reflection.MethodInfo) memberInfo;
+                int nCnt = methodInfo.GetParameters().Length;
+
+                // Any method with exactly three parameters counts, whatever their types, including
+                // static and inherited public ones.
+                bool bres = (methodInfo.GetParameters().Length == 3);
+                if(bres)
+                  m_arrPlugin.Add(strAssyName + ":" + tp.FullName + ":" + methodInfo.Name);
+              }
+            }
+          }
+        }
+      }
+
+      return m_arrPlugin;
+    }
+  }
+}
