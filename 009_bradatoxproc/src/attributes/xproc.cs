@@ -8,7 +8,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Threading;
 using System.Collections.Generic;
-using epreport;
 using bradato.xproc;
 using bradato.xproc.tasks;
 using bradato.xproc.attributes;
@@ -939,6 +938,8 @@ namespace bradato.xproc.tasks
 
 		public override void InitializeTask(XmlNode taskNode)
 		{
+			// Set while loading, so the attributes of the tasks that follow can use $(key).
+			Job.SetProperty ("$(" + _key + ")", _value);
 			base.InitializeTask (taskNode);
 		}
 
