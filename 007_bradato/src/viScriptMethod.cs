@@ -105,7 +105,7 @@ public class viScriptMethod
         cp.CompilerOptions = "/t:library";
         cp.GenerateInMemory = true;
         cp.GenerateExecutable = false;
-        cp.ReferencedAssemblies.Add("system.dll");
+        cp.ReferencedAssemblies.Add("System.dll");
         cp.ReferencedAssemblies.Add("System.Data.dll");
         cp.ReferencedAssemblies.Add("System.Xml.dll");
         cp.ReferencedAssemblies.Add("mscorlib.dll");

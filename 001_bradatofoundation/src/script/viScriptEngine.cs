@@ -164,7 +164,7 @@ namespace bradato.foundation.script
 			cp.GenerateInMemory = true;
 			cp.GenerateExecutable=false;
 
-			cp.ReferencedAssemblies.Add("system.dll");
+			cp.ReferencedAssemblies.Add("System.dll");
 			cp.ReferencedAssemblies.Add("System.Data.dll");
 			cp.ReferencedAssemblies.Add("System.Xml.dll");
 			cp.ReferencedAssemblies.Add("mscorlib.dll");
