@@ -29,7 +29,7 @@ namespace bradato.foundation.plugin
       foreach(string strAsmb in asslist)
       {
         // получаем имя файла
-        int j = strAsmb.LastIndexOf("\\");
+        int j = strAsmb.LastIndexOf(Path.DirectorySeparatorChar);
         // Drops the folder and the 4-character ".dll" suffix, e.g. "C:\p\Tools.dll" gives "Tools".
         string strAssyName = strAsmb.Substring(j+1, strAsmb.Length - j - 5);
 
