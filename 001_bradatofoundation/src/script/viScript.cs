@@ -458,7 +458,7 @@ namespace bradato.foundation.script
 			{
 				viScriptDef lastValueScript = FindScriptByName(scriptName, false);
 				// Keeps the edited body and regenerates only the wrapper from the new names.
-				viScriptDef script = CreateScript(scriptName, dlg.Namespace, dlg.Clazz, dlg.Method, lastValueScript.Code2, false);
+				viScriptDef script = CreateScript(dlg.GetScriptName(), dlg.Namespace, dlg.Clazz, dlg.Method, lastValueScript.Code2, false);
 				// Replacing an item does not raise SelectedIndexChanged, so m_selScript is
 				// refreshed by hand.
 				cmbScript.Items[cmbScript.SelectedIndex] = script;
