@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using bradato.epalsettings;
-using bradato.parser.edienum;
-using bradato.exc;
 using bradato;
 
 namespace bradato.validation

@@ -133,8 +133,8 @@ namespace bradato.validation
 				objScriptDef = m_defs.FindScript(objDef.ScriptName);
 				if(m_scriptEngine.Load(objScriptDef.Name, objScriptDef.Code))
 				{
-					if(m_scriptEngine.Call(objScriptDef.Name, inputData, 
-						m_defs.Message.SuppressScriptErrors, m_tabGlobal) == false
+					if(Equals(m_scriptEngine.Call(objScriptDef.Name, inputData, 
+						m_defs.Message.SuppressScriptErrors, m_tabGlobal), false)
 						&& m_defs.Message.SuppressScriptErrors == false)
 					{
 						string		strScriptMessage = "";
@@ -159,8 +159,8 @@ namespace bradato.validation
 				objScriptDef = m_defs.FindScript(segmDef.PostScriptName);
 				if(m_scriptEngine.Load(objScriptDef.Name, objScriptDef.Code))
 				{
-					if(m_scriptEngine.Call(objScriptDef.Name, inputData, 
-						m_defs.Message.SuppressScriptErrors, m_tabGlobal) == false
+					if(Equals(m_scriptEngine.Call(objScriptDef.Name, inputData, 
+						m_defs.Message.SuppressScriptErrors, m_tabGlobal), false)
 						&& m_defs.Message.SuppressScriptErrors == false)
 					{
 						string		strScriptMessage = "";
@@ -478,7 +478,7 @@ namespace bradato.validation
 		string StepBackPath(string tag)
 		{
 			int idx = tag.LastIndexOf("/");
-			if(idx <= 0)
+			if(idx < 0)
 				return null;
 			return tag.Substring(0, idx);
 		}

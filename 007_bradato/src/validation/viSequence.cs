@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using bradato.foundation.config;
 
 namespace bradato.validation
 {

@@ -7,7 +7,7 @@ namespace bradato.validation
 	/// SubElement definition
 	/// </summary>
 	[Serializable]	
-	public class viSubElementDef : viObjectDef
+	public class viSubElementDef : viBaseElementDef
 		{
 		#region Constructors
 		/// <summary>

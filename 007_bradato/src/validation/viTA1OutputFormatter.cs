@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using bradato.parser;
+using bradato.xproc;
 
 namespace bradato.validation
 {
@@ -52,9 +53,9 @@ namespace bradato.validation
 					{
 						sb.Append(elemSep);
 						
-						if (i == 8) {sb.Append(viEDIUtil.CurrentShortDate());}
+						if (i == 8) {sb.Append(viDateTimeHelper.CurrentShortDate());}
 						else
-						if (i == 9) {sb.Append(viEDIUtil.CurrentTime());}
+						if (i == 9) {sb.Append(viDateTimeHelper.CurrentTime());}
 						else
 						if (i == 12) {sb.Append(ics);}
 						else

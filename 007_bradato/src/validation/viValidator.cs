@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Text;
+using bradato.xproc;
 
 namespace bradato.validation
 {
@@ -180,9 +181,6 @@ namespace bradato.validation
                                 writer.Write(output.ToString());
                                 writer.Flush();
                                 writer.Close();
-                                // MacroSubstitute already advanced the counter, so each written
-                                // report advances it by two.
-                                m_countOutput++;
                             }
                         }
                     }
@@ -269,9 +267,9 @@ namespace bradato.validation
             string dateTimeMacro = "%SYSTEMDATETIME%";
 
             if (strDataPath.IndexOf(dateMacro) >= 0)
-                strDataPath = strDataPath.Replace(dateMacro, axDateTimeHelper.CurrentLongDate());
+                strDataPath = strDataPath.Replace(dateMacro, viDateTimeHelper.CurrentLongDate());
             if (strDataPath.IndexOf(dateTimeMacro) >= 0)
-                strDataPath = strDataPath.Replace(dateTimeMacro, axDateTimeHelper.CurrentDateTime());
+                strDataPath = strDataPath.Replace(dateTimeMacro, viDateTimeHelper.CurrentDateTime());
             if (strDataPath.IndexOf(countMacro) >= 0)
                 strDataPath = strDataPath.Replace(countMacro, m_countOutput.ToString());
             m_countOutput++;
