@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Net.Mail;
 using bradato.xproc;
 using bradato.xproc.attributes;
-using bradato.pathutils;
 
 namespace bradato.iotasks.tasks
 {

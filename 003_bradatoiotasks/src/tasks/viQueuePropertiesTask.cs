@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Messaging;
 using bradato.xproc;
 using bradato.xproc.attributes;
-using bradato.pathutils;
 
 namespace bradato.iotasks.tasks
 {
