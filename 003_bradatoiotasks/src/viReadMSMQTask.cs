@@ -78,8 +78,8 @@ namespace bradato.iotasks
                 {
                     Message mess = mq.Receive(ts);
                     // Every buffer is named "msmq" and holds the text form of the received
-                    // message.
-                    viByteBuffer messageBuffer = new viByteBuffer(new StringBuilder(mess.ToString()), "msmq");
+                    // message's body.
+                    viByteBuffer messageBuffer = new viByteBuffer(new StringBuilder(mess.Body.ToString()), "msmq");
                     mpm.Add(messageBuffer);
                     readSomething = true;
                 }

@@ -95,10 +95,12 @@ namespace bradato.iotasks.tasks
 					// The length is set before the stream is opened, since it must match the bytes
 					// written below.
 					request.ContentLength = data.Length;
-					// Only the request body is written; no response is read here.
+					// Only the request body is written; the response is closed unread, which frees
+					// the connection for the next buffer.
 					System.IO.Stream stream = request.GetRequestStream();
 					stream.Write(data, 0, data.Length);
 					stream.Close();
+					request.GetResponse().Close();
 				}
 			}
 		}
