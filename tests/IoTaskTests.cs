@@ -206,6 +206,7 @@ namespace bradato.Tests
 						if (request.HasEntityBody)
 							lock (received)
 								received.Add(request.HttpMethod + " " + request.ContentType + " " + new StreamReader(request.InputStream).ReadToEnd());
+						context.Response.ContentLength64 = body.Length;
 						context.Response.OutputStream.Write(body, 0, body.Length);
 						context.Response.Close();
 					}

@@ -86,6 +86,7 @@ namespace bradato.iotasks.tasks
                         sLine = objreader.ReadLine();
                         if (sLine != null) sText += sLine;
                     }
+                    webresponse.Close();
                     queue.Enqueue(new viMultipartMessage(new viByteBuffer(new StringBuilder(sText), url.LocalPath)));
                     // Nested tasks always run after a fetch, unlike the other readers which check
                     // the queue first.
@@ -104,6 +105,7 @@ namespace bradato.iotasks.tasks
                     {
                         dataBuffer.Append(buffer, bytesRead);
                     }
+                    webresponse.Close();
                     queue.Enqueue(new viMultipartMessage(dataBuffer));
                     base.ExecuteTask();
                 }
