@@ -6,7 +6,7 @@ namespace bradato.fxtasks
 	/// Relays every engine message to the job log, numbering entries from 1 in arrival order per
 	/// handler.
 	/// </summary>
-	public class viJobInfoHandler: formxt.engine.viInfoHandler
+	public class viJobInfoHandler: bradato.validation.viValidationHandler
 	{
 		private int _count = 0;
 		private xproc.viJob _job = null;
@@ -14,7 +14,7 @@ namespace bradato.fxtasks
 		{
 			_job = job;
 		}
-		public override void OnEvent(bradato.formxt.engine.viInfoItem infoItem)
+		public override void OnEvent(bradato.validation.viInfoItem infoItem)
 		{
 			_count++;
 			_job.Echo("Log: "+DateTime.Now+" Entry: "+_count.ToString()+" Message: "+infoItem.ToString());

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using bradato.foundation;
 using bradato.formxt.engine.map;
 using bradato.formxt.engine;
+using bradato.validation;
 
 namespace bradato.fxtasks.tasks
 {
