@@ -16,6 +16,7 @@ namespace bradato.validation
 		private string m_interchangeControlNumber = "";
 		private string m_groupControlNumber = "";
 		private string m_transactionControlNumber = "";
+		private int m_elementPosition = 0;
 
 		public viInfoList(bool suppressMultipleNotifications)
 		{
@@ -39,12 +40,12 @@ namespace bradato.validation
 		{
 			if (segm.Name == "ISA" || segm.Name == "IEA")
 				m_interchangeError = true;
-			Add(new viInfoItem(viInfoItemType.Error, message, segm, m_transactionControlNumber, errorCode));
+			Add(new viInfoItem(viInfoItemType.Error, message, segm, m_transactionControlNumber, errorCode, m_elementPosition));
 		}
 
 		public void AddWarning(string message, bradato.parser.viSegment segm)
 		{
-			Add(new viInfoItem(viInfoItemType.Warning, message, segm, m_transactionControlNumber, viInfoItem.NoErrorCode));
+			Add(new viInfoItem(viInfoItemType.Warning, message, segm, m_transactionControlNumber, viInfoItem.NoErrorCode, m_elementPosition));
 		}
 
 		private void Add(viInfoItem item)
@@ -68,6 +69,7 @@ namespace bradato.validation
 			m_interchangeControlNumber = "";
 			m_groupControlNumber = "";
 			m_transactionControlNumber = "";
+			m_elementPosition = 0;
 		}
 
 		public bool HasErrors
@@ -112,6 +114,15 @@ namespace bradato.validation
 		{
 			get { return m_transactionControlNumber; }
 			set { m_transactionControlNumber = value; }
+		}
+
+		/// <summary>
+		/// Element checked now, from 1 (0 between elements); given to each item added.
+		/// </summary>
+		public int ElementPosition
+		{
+			get { return m_elementPosition; }
+			set { m_elementPosition = value; }
 		}
 
 		public IEnumerator GetEnumerator()

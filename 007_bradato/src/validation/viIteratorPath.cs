@@ -183,14 +183,15 @@ namespace bradato.validation
 				if(objDef.Length != inputData.Length)
 					infoList.AddError("Length validation failed for [" + objDef.ToString() + "] Expected length ["
 										+ objDef.Length + "] actual [" 
-										+ inputData.Length + "]",  segm);
+										+ inputData.Length + "]",  segm,
+										inputData.Length < objDef.Length ? viInfoItem.ElemTooShort : viInfoItem.ElemTooLong);
 		}
 		public void CheckBlank(viBaseElementDef objDef, string inputData, viInfoList infoList, viSegment segm)
 		{
 			if(objDef.AllowBlank == false)
 				if(inputData == null || inputData.Length == 0)
 					infoList.AddError("Input data is blank for [" + objDef.ToString() + "]",
-										segm);
+										segm, viInfoItem.ElemMandatoryMissing);
 		}
 		public void CheckMandatory(int index, viObjectDef objParent, viInfoList infoList, viSegment segm)
 		{
@@ -204,11 +205,18 @@ namespace bradato.validation
 				{
 					objBaseDef = (viBaseElementDef)objParent[i];
 					if(objBaseDef.Mandatory == true)
+					{
+						// Elements missing at the end of a segment are named by their position.
+						if(objParent is viSegmentDef)
+							infoList.ElementPosition = i + 1;
 						infoList.AddError("Mandatory item is missing [" 
 										  + objBaseDef.ToString() + "]", 
-										  segm);
+										  segm, viInfoItem.ElemMandatoryMissing);
+					}
 				}
 			}
+			if(objParent is viSegmentDef)
+				infoList.ElementPosition = 0;
 		}
 		public void CheckFormat(viBaseElementDef objDef, string inputData, viInfoList infoList, viSegment segm)
 		{
@@ -242,7 +250,7 @@ namespace bradato.validation
 			}
 			if(matched == false)
 				infoList.AddError("Format for item [" + objDef.Name + "] did not match input data [" + inputData + "]",
-									segm);
+									segm, objDef.FormatType == viFormatType.DateTime ? viInfoItem.ElemInvalidDate : viInfoItem.ElemInvalidCharacter);
 		}
 		public void CheckValues(viBaseElementDef objDef, string inputData, viInfoList infoList, viSegment segm)
 		{
@@ -265,7 +273,7 @@ namespace bradato.validation
 					infoList.AddError("Allowed values for the item [" + objDef.Name
 											+ "] did not match input data [" 
 											+ strInput + "]",
-											segm);
+											segm, viInfoItem.ElemInvalidCodeValue);
 			}
 			strValues = objDef.DisallowedValues;
 			if(strValues != null && strValues.Length > 0)
@@ -278,7 +286,7 @@ namespace bradato.validation
 						infoList.AddError("Disallowed value for the item [" + objDef.Name
 											+ "] matched input data [" 
 											+ strInput + "]",
-											segm);
+											segm, viInfoItem.ElemInvalidCodeValue);
 					}
 				}
 			}
@@ -293,6 +301,7 @@ namespace bradato.validation
 			viElementDef	objElemDef;
 			foreach(viEDIElement elem in segm)
 			{
+				infoList.ElementPosition = idx + 1;
 				if(idx < objSegm.Count)
 				{
 					objDef = objSegm[idx];
@@ -307,6 +316,7 @@ namespace bradato.validation
 					infoList.AddWarning("There are more elements in input than is defined in definitions", segm);
 				idx++;
 			}
+			infoList.ElementPosition = 0;
 			CheckPostScript(objSegm, segm.Data, infoList, segm);
 			CheckMandatory(idx, objSegm, infoList, segm);
 			return retVal;
