@@ -260,7 +260,7 @@ namespace bradato.validation
 		/// Written to every saved file; the loading constructor reads version gates against the
 		/// number found in the file.
 		/// </summary>
-		private readonly int m_msgVersionCurrent = 104;
+		private readonly int m_msgVersionCurrent = 105;
 		/// <summary>
 		/// Empty until a constructor or MessageType fills them; the Intern getters map empty to a
 		/// space.
