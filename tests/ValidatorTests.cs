@@ -13,8 +13,8 @@ namespace bradato.Tests
 {
 	public class ValidatorTests
 	{
-		static readonly string Examples = Path.GetFullPath(Path.Combine(TestJobs.Dir, "..", "..", "examples"));
-		static readonly string Sample = File.ReadAllText(Path.Combine(Examples, "po850.x12"));
+		internal static readonly string Examples = Path.GetFullPath(Path.Combine(TestJobs.Dir, "..", "..", "examples"));
+		internal static readonly string Sample = File.ReadAllText(Path.Combine(Examples, "po850.x12"));
 
 		class Listener : viReportListener
 		{
@@ -22,13 +22,13 @@ namespace bradato.Tests
 			public override void Send(viReportItem reportItem) { Items.Add(reportItem); }
 		}
 
-		static viDefinitions Example()
+		internal static viDefinitions Example()
 		{
 			return viDefinitionsFile.Load(Path.Combine(Examples, "po850.xva"));
 		}
 
-		/// <summary>The validator's loop over messages and segments, as Run does it behind its licence check.</summary>
-		static viInfoList Validate(viDefinitions defs, string data, bool suppress = false)
+		/// <summary>The validator's loop over messages and segments, as Run does it behind its licence check; the formatter's output goes to output.</summary>
+		internal static viInfoList Validate(viDefinitions defs, string data, bool suppress = false, viOutputFormatter formatter = null, StringBuilder output = null)
 		{
 			viInfoList info = new viInfoList(suppress);
 			viValidator validator = new viValidator(defs);
@@ -43,16 +43,18 @@ namespace bradato.Tests
 				foreach (viSegment segm in message)
 					path.Goto(last = segm, info, new viEventSinkEmpty());
 				path.PostCheck(last, info);
+				if (formatter != null)
+					output.Append(formatter.Header(message, info)).Append(formatter.Trailer(message, info));
 			}
 			return info;
 		}
 
-		static string[] Messages(viInfoList info)
+		internal static string[] Messages(viInfoList info)
 		{
 			return info.Cast<viInfoItem>().Select(i => i.SegmentName + ": " + i.Message).ToArray();
 		}
 
-		static string Edit(string data, params string[] pairs)
+		internal static string Edit(string data, params string[] pairs)
 		{
 			for (int i = 0; i < pairs.Length; i += 2)
 			{
