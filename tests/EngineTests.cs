@@ -153,9 +153,11 @@ namespace bradato.Tests
 		public void LogWritesABareFileNameUnderUseDir()
 		{
 			string dir = TestJobs.NewTempDir();
-			viJob job = new TestJobs().Run("<job name='lj' tasksdir='" + dir + "'><log file='run.log' message='logged'/></job>");
-			string text = File.ReadAllText(Path.Combine(dir, "run.log"));
-			Assert.EndsWith(", lj, logged\r\n", text);
+			viJob job = new TestJobs().Run("<job name='lj' tasksdir='" + dir + "'><log file='run.log' message='logged'/>"
+				+ "<log file='run.log' message='plain' timestamp='false'/></job>");
+			string[] lines = File.ReadAllText(Path.Combine(dir, "run.log")).Split('\n');
+			Assert.EndsWith(", lj, logged\r", lines[0]);
+			Assert.Equal(new[] { "lj, plain\r", "" }, new[] { lines[1], lines[2] });
 		}
 
 		[Fact]
@@ -228,15 +230,15 @@ namespace bradato.Tests
 		[Fact]
 		public void CalendarFiresAtItsDates()
 		{
-			string at = DateTime.Now.AddSeconds(2).ToString("MM/dd/yyyy HH:mm:ss");
-			Assert.Equal(1, Fired("<calendar schedule='" + at + "'><echo message='c'/></calendar>", 4));
+			string at = DateTime.Now.AddSeconds(2).ToString("MM/dd/yyyy HH:mm:ss") + "," + DateTime.Now.AddSeconds(4).ToString("MM/dd/yyyy HH:mm:ss");
+			Assert.Equal(2, Fired("<calendar schedule='" + at + "'><echo message='c'/></calendar>", 6));
 		}
 
 		[Fact]
 		public void TimeFiresAtItsTimeOfDay()
 		{
 			string at = DateTime.Now.AddSeconds(53).ToString("HH:mm:ss");
-			Assert.InRange(Fired("<time schedule='" + at + "'><echo message='t'/></time>", 56), 1, 2);
+			Assert.Equal(1, Fired("<time schedule='" + at + "'><echo message='t'/></time>", 56));
 		}
 	}
 }

@@ -25,22 +25,26 @@ namespace bradato.Tests
 			}
 		}
 
-		/// <summary>A table name of its own for each test, created with the given columns and rows.</summary>
-		private static string Table(string columns, string rows)
+		/// <summary>A table name of its own for each test, created with one column and a row per value.</summary>
+		private static string Table(string column, params object[] rows)
 		{
 			string table = "t_" + Guid.NewGuid().ToString("N");
-			Sql("CREATE TABLE " + table + " (" + columns + ")");
-			if (rows != null)
-				Sql("INSERT INTO " + table + " VALUES " + rows);
+			Sql("CREATE TABLE " + table + " (" + column + ")");
+			foreach (object row in rows)
+				Sql("INSERT INTO " + table + " VALUES (?)", row);
 			return table;
 		}
 
-		private static object Sql(string sql)
+		/// <summary>Runs the statement with the values bound to its ? parameters in order.</summary>
+		private static object Sql(string sql, params object[] values)
 		{
 			using (OdbcConnection connection = new OdbcConnection(Odbc))
 			{
 				connection.Open();
-				return new OdbcCommand(sql, connection).ExecuteScalar();
+				OdbcCommand command = new OdbcCommand(sql, connection);
+				foreach (object value in values)
+					command.Parameters.AddWithValue("p", value);
+				return command.ExecuteScalar();
 			}
 		}
 
@@ -55,7 +59,7 @@ namespace bradato.Tests
 		[Fact]
 		public void SqlExecuteRunsAStatementAndAFailingOneGivesTheOdbcErrorText()
 		{
-			string table = Table("n INT", null);
+			string table = Table("n INT");
 			try
 			{
 				Run("<sqlexecute connection='{0}' sql='INSERT INTO " + table + " VALUES (1), (2)'/>");
@@ -76,7 +80,7 @@ namespace bradato.Tests
 		[Fact]
 		public void IfSqlHasRowsRunsItsTasksOnlyWhenTheQueryReturnsRows()
 		{
-			string table = Table("n INT", "(1)");
+			string table = Table("n INT", 1);
 			try
 			{
 				TestJobs echo = Run("<ifsqlhasrows connection='{0}' sql='SELECT n FROM " + table + " WHERE n = 1'><echo message='one'/></ifsqlhasrows>"
@@ -96,7 +100,7 @@ namespace bradato.Tests
 		[Fact]
 		public void UntilSqlHasRowsRepeatsItsTasksUntilTheyEmptyTheQuery()
 		{
-			string table = Table("n INT", "(1), (2), (3)");
+			string table = Table("n INT", 1, 2, 3);
 			try
 			{
 				TestJobs echo = Run("<untilsqlhasrows connection='{0}' sql='SELECT n FROM " + table + "'><echo message='pass'/>"

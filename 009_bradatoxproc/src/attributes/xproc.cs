@@ -185,6 +185,8 @@ namespace bradato.xproc.tasks
 
 		private List<DateTime> _arrDateTimes = new List<DateTime> ();
 		private Timer _timer = null;
+		// The date the timer is armed for; a timer may wake just before it, so it counts as done.
+		private DateTime _armedDate = DateTime.MinValue;
 
 		public viCalendarTask ()
 		{
@@ -232,6 +234,7 @@ namespace bradato.xproc.tasks
 			DateTime _machineTime = DateTime.Now;
 			DateTime _now = _machineTime + _delta;
 			
+			_arrDateTimes.Clear ();
 			string[] arrDateTimeStrings = _schedule.Split (new Char [] {','});
 			foreach (string strDateTime in arrDateTimeStrings)
 			{
@@ -247,8 +250,8 @@ namespace bradato.xproc.tasks
 			foreach (DateTime _schedDate in _arrDateTimes)
 			{
 				// Picks the earliest scheduled date after the current time and within 365 days.
-				// Dates already in the past are never re-armed.
-				if (_schedDate > _machineTime && _schedDate < _timerDate)
+				// Dates already in the past, or already armed, are never re-armed.
+				if (_schedDate > _machineTime && _schedDate > _armedDate && _schedDate < _timerDate)
 				{
 					_timerDate = _schedDate;
 					_needReschedule = true;
@@ -257,6 +260,7 @@ namespace bradato.xproc.tasks
 
 			if (_needReschedule)
 			{
+				_armedDate = _timerDate;
 				TimerCallback _timerCallback = new TimerCallback (this.Fire);
 				TimeSpan _time = (_timerDate - _machineTime);
 				TimeSpan _period = new TimeSpan (0, 0, 0, 0, -1);
@@ -726,11 +730,14 @@ namespace bradato.xproc.tasks
 			if (!(_file.IndexOf ("/") >= 0 || (_file.IndexOf ("\\") != -1)))
 				logFile = Job.usedir + "\\" + _file;
 			// Opens in append mode, so each run adds a line of the form "time, job name, message"
-			// ending in CRLF.
+			// ending in CRLF; without timestamp the line is "job name, message".
 			StreamWriter sw = new StreamWriter (logFile, true);
 			try 
 			{
-				sw.Write (string.Format ("{0}, {1}, {2}\r\n", DateTime.Now.ToString(), Job.name, _message));
+				if (_timestamp)
+					sw.Write (string.Format ("{0}, {1}, {2}\r\n", DateTime.Now.ToString(), Job.name, _message));
+				else
+					sw.Write (string.Format ("{0}, {1}\r\n", Job.name, _message));
 				sw.Close();
 			}
 			finally 
@@ -1042,6 +1049,7 @@ namespace bradato.xproc.tasks
 			DateTime _machineTime = DateTime.Now;
 			DateTime _now = _machineTime + _delta;
 			
+			_arrDateTimes.Clear ();
 			string[] arrDateTimeStrings = _schedule.Split (new Char [] {','});
 			foreach (string strDateTime in arrDateTimeStrings)
 			{
