@@ -20,6 +20,9 @@ namespace bradato.Tests
 			+ "GS*PO*S*R*20240101*1200*2*X*004010~ST*850*0003~BEG*00*SA*3~SE*3*0003~GE*1*2~IEA*1*000000002~";
 		const string Edifact = "UNA:+.? 'UNB+UNOC:3+S+R+240101:1200+1'UNH+1+ORDERS:D:96A:UN'BGM+220+1'UNT+3+1'\r\n"
 			+ "UNH+2+ORDERS:D:96A:UN'BGM+220+2'UNT+3+2'UNZ+2+1'";
+		// Free text holding "ISA" (in VISA) with more than 105 chars after it.
+		const string EdifactVisa = "UNA:+.? 'UNB+UNOC:3+S+R+240101:1200+1'UNH+1+ORDERS:D:96A:UN'BGM+220+1'FTX+AAI+++PAID BY VISA'UNT+4+1'\r\n"
+			+ "UNH+2+ORDERS:D:96A:UN'BGM+220+2'FTX+AAI+++SECOND ORDER, SAME TERMS AS THE FIRST'UNT+4+2'UNZ+2+1'";
 
 		static string Files(params string[] nameAndText)
 		{
@@ -72,6 +75,7 @@ namespace bradato.Tests
 		[InlineData("x12_transaction", Isa1, "ST*850*0001~", "SE*3*0002~", 2)]
 		[InlineData("edifact_message", Edifact, "UNB+", "UNZ+2+1'", 1)]
 		[InlineData("edifact_transaction", Edifact, "UNH+1", "UNT+3+2'", 2)]
+		[InlineData("edifact_transaction", EdifactVisa, "UNH+1", "UNT+4+2'", 2)]
 		public void SplitQueueCutsOnEachBoundary(string boundary, string input, string first, string last, int count)
 		{
 			string inDir = Files("in.edi", input), outDir = TestJobs.NewTempDir();
@@ -183,6 +187,13 @@ namespace bradato.Tests
 			Run("<readfiles dir='" + inDir + "' pattern='*.txt'/><filterq startswith='UNB' contains='plain' to='one'/>"
 				+ "<keepq startswith='ISA' endswith='one'/><writefiles dir='" + out3 + "' pattern='%source%'/>");
 			Assert.Equal(new[] { "a.txt" }, Names(out3));
+
+			// The window runs from after from to the next to.
+			string bigDir = Files("d.txt", "BIG*20250301*INV1~", "e.txt", "BIG*20250302*INV2~"), out4 = TestJobs.NewTempDir(), out5 = TestJobs.NewTempDir();
+			Run("<readfiles dir='" + bigDir + "' pattern='*.txt'/><keepq contains='20250301' from='BIG*' to='*'/><writefiles dir='" + out4 + "' pattern='%source%'/>"
+				+ "<clearq/><readfiles dir='" + bigDir + "' pattern='*.txt'/><filterq contains='20250301' from='BIG*' to='*'/><writefiles dir='" + out5 + "' pattern='%source%'/>");
+			Assert.Equal(new[] { "d.txt" }, Names(out4));
+			Assert.Equal(new[] { "e.txt" }, Names(out5));
 		}
 
 		[Fact]
@@ -251,25 +262,27 @@ namespace bradato.Tests
 				}
 				string inDir = Files("a.txt", "first file", "b.txt", "second file");
 				string mail = " server='127.0.0.1' port='" + port + "' from='job@example.org' to='ops@example.org'";
-				TestJobs echo = Run("<notifysmtp" + mail + " subject='Notice' body='job started'/>"
+				// Without body, each task sends an empty body.
+				TestJobs echo = Run("<notifysmtp" + mail + " subject='Notice'/>"
 					+ "<readfiles dir='" + inDir + "' pattern='*.txt' sortorder='Ascending'/>"
-					+ "<writesmtp" + mail + " subject='Files %source%' body='Attached' pattern='att-%source%'><echo message='sent'/></writesmtp>"
+					+ "<writesmtp" + mail + " subject='Files %source%' pattern='att-%source%'><echo message='sent'/></writesmtp>"
 					+ "<writesmtp" + mail + " subject='Body' pattern='x' useattachments='false' body='Data: '/>"
 					+ "<onerrorsmtp" + mail + " subject='Failed' body='see below' senderror='true'><fail message='disk full'/></onerrorsmtp>"
+					+ "<onerrorsmtp" + mail + " subject='Alarm'><fail message='no body'/></onerrorsmtp>"
 					+ "<echo message='after'/>");
-				Assert.Equal(new[] { "sent", "ERROR caught: disk full. Processing continues.", "after" }, echo.Lines);
+				Assert.Equal(new[] { "sent", "ERROR caught: disk full. Processing continues.", "ERROR caught: no body. Processing continues.", "after" }, echo.Lines);
 
 				string newDir = Path.Combine(maildir, "new");
 				string[] mails = new string[0];
-				for (int i = 0; i < 100 && mails.Length < 4; i++)
+				for (int i = 0; i < 100 && mails.Length < 5; i++)
 				{
 					Thread.Sleep(100);
 					if (Directory.Exists(newDir))
 						mails = Directory.GetFiles(newDir).Select(File.ReadAllText).ToArray();
 				}
-				Assert.Equal(4, mails.Length);
+				Assert.Equal(5, mails.Length);
 				Func<string, string> bySubject = s => mails.Single(m => m.Contains("Subject: " + s + "\n") || m.Contains("Subject: " + s + "\r\n"));
-				Assert.Contains("job started", bySubject("Notice"));
+				Assert.DoesNotContain("see below", bySubject("Notice") + bySubject("Alarm"));
 				string files = bySubject("Files b.txt");
 				Assert.Contains("att-a.txt", files);
 				Assert.Contains("att-b.txt", files);

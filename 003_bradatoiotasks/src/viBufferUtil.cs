@@ -21,18 +21,18 @@ namespace bradato.iotasks
 		/// <summary>
 		/// One buffer named name per envelope, from the segment tagged start through the end of
 		/// the next segment tagged end, e.g. ("ISA", "IEA") for X12 interchanges. The segment
-		/// terminator is read from ISA (its 106th char) or UNA (its 9th char); without those it
-		/// is ' for EDIFACT tags (UN..) and ~ for X12 ones.
+		/// terminator of X12 tags is read from ISA (its 106th char), else it is ~; that of EDIFACT
+		/// tags (UN..) from UNA (its 9th char), else it is '.
 		/// </summary>
 		public ArrayList Split(string start, string end, string name)
 		{
 			ArrayList result = new ArrayList();
-			char terminator = start.StartsWith("UN") ? '\'' : '~';
-			int header = _text.IndexOf("ISA");
-			if (header > -1 && _text.Length > header + 105)
-				terminator = _text[header + 105];
-			else if ((header = _text.IndexOf("UNA")) > -1 && _text.Length > header + 8)
-				terminator = _text[header + 8];
+			bool edifact = start.StartsWith("UN");
+			char terminator = edifact ? '\'' : '~';
+			int header = _text.IndexOf(edifact ? "UNA" : "ISA");
+			int offset = edifact ? 8 : 105;
+			if (header > -1 && _text.Length > header + offset)
+				terminator = _text[header + offset];
 
 			int pieceStart = -1;
 			int pos = 0;
@@ -86,6 +86,7 @@ namespace bradato.iotasks
 			int begin = string.IsNullOrEmpty(from) ? 0 : _text.IndexOf(from, StringComparison.Ordinal);
 			if (begin == -1)
 				return false;
+			begin += from == null ? 0 : from.Length;
 			int finish = string.IsNullOrEmpty(to) ? _text.Length : _text.IndexOf(to, begin, StringComparison.Ordinal);
 			if (finish == -1)
 				return false;

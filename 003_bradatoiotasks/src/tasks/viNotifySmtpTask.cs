@@ -22,7 +22,7 @@ namespace bradato.iotasks.tasks
         private string _from;
         private string _to;
         private string _subject;
-        private string _body;
+        private string _body = "";
 
         public viNotifySmtpTask()
         {

@@ -25,7 +25,7 @@ namespace bradato.iotasks.tasks
         private string _from;
         private string _to;
         private string _subject;
-        private string _body;
+        private string _body = "";
         /// <summary>
         /// When true, the message text and stack trace of the caught error and of its inner
         /// exception are appended to the body.

@@ -20,7 +20,7 @@ namespace bradato.iotasks.tasks
 		private string _from;
 		private string _to;
 		private string _subject;
-		private string _body;    
+		private string _body = "";
 		private string _pattern;
 		private bool _useAttachments = true;
 
