@@ -89,12 +89,18 @@ namespace bradato.Tests
 				"Entry: 4 Message: Warning, , 0, No value for {ZZ01} in po850.x12" }, Log(echo));
 			Assert.Contains("FormXT finished with warnings", echo.Lines);
 
-			// The map's SuppressMultipleNotifications keeps only the first item about a segment.
+			// The map's SuppressMultipleNotifications keeps only the first item about a segment; items
+			// about no segment, as an unreadable input's error, all stay.
 			map = Map(dir, "SuppressMultipleNotifications=true\n[form]\n{$first}{BEG04}{ZZ01}{BEG04}\n");
+			string inputs = TestJobs.NewTempDir();
+			File.Copy(Sample, Path.Combine(inputs, "a.x12"));
+			File.WriteAllText(Path.Combine(inputs, "b.x12"), "not EDI");
 			echo = new TestJobs();
-			echo.Run(Job(map, Sample, output));
-			Assert.Equal(new[] { "Entry: 1 Message: Warning, , 0, No value for {$first} in po850.x12",
-				"Entry: 2 Message: Warning, BEG, 4, No value for {BEG04} in po850.x12" }, Log(echo));
+			echo.Run(Job(map, Path.Combine(inputs, "*.x12"), TestJobs.NewTempDir()));
+			Assert.Equal(new[] { "Error, , 0, Unable to detect separators in " + Path.Combine(inputs, "b.x12"),
+				"Warning, , 0, No value for {$first} in a.x12", "Warning, , 0, No value for {ZZ01} in a.x12", "Warning, BEG, 4, No value for {BEG04} in a.x12" },
+				Log(echo).Select(l => l.Substring(l.IndexOf("Message: ") + 9)).OrderBy(l => l, StringComparer.Ordinal));
+			Assert.Contains("FormXT finished with errors", echo.Lines);
 		}
 
 		[Fact]

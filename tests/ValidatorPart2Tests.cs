@@ -51,7 +51,10 @@ namespace bradato.Tests
 			Assert.IsType<vi997OutputFormatter>(RunRefused("X12 997").Formatter);
 
 			string tx = Sample.Substring(Sample.IndexOf("ST*"), Sample.IndexOf("GE*") - Sample.IndexOf("ST*"));
-			string data = Sample.Replace("GE*1*1", Edit(tx, "0001", "0002", "PO1*2*5*", "PO1*2*x*") + "GE*2*1");
+			// In the second transaction the first two PO1 have element errors and the first also the
+			// error of four PO1 where three are allowed: one AK3 a segment, in segment order.
+			string data = Sample.Replace("GE*1*1", Edit(tx, "0001", "0002", "PO1*1*10*", "PO1*1*x*", "PO1*2*5*", "PO1*2*x*", "SE*9*", "SE*11*",
+				"CTT", "PO1*3*5*CS*20.00**VP*W-300~\r\nPO1*4*5*CS*20.00**VP*W-400~\r\nCTT") + "GE*2*1");
 			// The 997 settings go with the definitions file.
 			viDefinitions defs = Example();
 			defs.Message.X12997Def.UseAK3 = true;
@@ -63,12 +66,16 @@ namespace bradato.Tests
 			string name = ControlFile(out path);
 			try
 			{
-				string ack = Acknowledge(defs, data, new vi997OutputFormatter(def, name));
+				// A clean interchange after the rejected one is acknowledged on its own items alone.
+				string ack = Acknowledge(defs, data + Sample, new vi997OutputFormatter(def, name));
 				Assert.Equal("ISA*00*          *00*          *ZZ*RECEIVER       *ZZ*SENDER         *D*T*U*00401*000000001*0*T*:~\r\n"
 					+ "GS*FA*RECEIVER*SENDER*D*T*1*X*004010~\r\nST*997*0001~\r\nAK1*PO*1~\r\n"
 					+ "AK2*850*0001~\r\nAK5*A~\r\n"
-					+ "AK2*850*0002~\r\nAK3*PO1*7**8~\r\nAK4*2**6~\r\nAK5*R*5~\r\n"
-					+ "AK9*P*2*2*1~\r\nSE*10*0001~\r\nGE*1*1~\r\nIEA*1*000000001~\r\n", ack);
+					+ "AK2*850*0002~\r\nAK3*PO1*6**5~\r\nAK3*PO1*7**8~\r\nAK5*R*5~\r\n"
+					+ "AK9*P*2*2*1~\r\nSE*10*0001~\r\nGE*1*1~\r\nIEA*1*000000001~\r\n"
+					+ "ISA*00*          *00*          *ZZ*RECEIVER       *ZZ*SENDER         *D*T*U*00401*000000002*0*T*:~\r\n"
+					+ "GS*FA*RECEIVER*SENDER*D*T*2*X*004010~\r\nST*997*0002~\r\nAK1*PO*1~\r\nAK2*850*0001~\r\nAK5*A~\r\n"
+					+ "AK9*A*1*1*1~\r\nSE*6*0002~\r\nGE*1*2~\r\nIEA*1*000000002~\r\n", ack);
 
 				// Group only, with the definition's own element separator and no line breaks; the numbers go on.
 				def.GroupOnly = true;
@@ -78,8 +85,8 @@ namespace bradato.Tests
 				def.SetGSValue(0, "XX");
 				def.SetGSDefault(0, false);
 				ack = Acknowledge(defs, Edit(data, "*1*10*EA*", "*1*ten*EA*"), new vi997OutputFormatter(def, name));
-				Assert.Equal("ISA|00|          |00|          |ZZ|RECEIVER       |ZZ|SENDER         |D|T|U|00401|000000002|0|T|:~"
-					+ "GS|XX|RECEIVER|SENDER|D|T|2|X|004010~ST|997|0002~AK1|PO|1~AK9|R|2|2|0~SE|4|0002~GE|1|2~IEA|1|000000002~", ack);
+				Assert.Equal("ISA|00|          |00|          |ZZ|RECEIVER       |ZZ|SENDER         |D|T|U|00401|000000003|0|T|:~"
+					+ "GS|XX|RECEIVER|SENDER|D|T|3|X|004010~ST|997|0003~AK1|PO|1~AK9|R|2|2|0~SE|4|0003~GE|1|3~IEA|1|000000003~", ack);
 			}
 			finally
 			{

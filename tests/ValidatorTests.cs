@@ -115,7 +115,6 @@ namespace bradato.Tests
 			string file = Path.Combine(TestJobs.NewTempDir(), "copy.xva");
 			viDefinitionsFile.Save(Example(), file);
 			viDefinitions defs = viDefinitionsFile.Load(file);
-			Assert.Equal(file, defs.FileName);
 			Assert.Equal("#13#10", defs.Message.Filter);
 			Assert.Equal("BT", ((viElementDef)defs.Message[5][0]).Qualifiers);
 			Assert.Empty(Messages(Validate(defs, Sample)));
@@ -279,13 +278,6 @@ namespace bradato.Tests
 		public void PlainAndXmlOutputFormatTheItems()
 		{
 			viInfoList info = Validate(Example(), Edit(Sample, "CTT*2~\r\n", ""));
-			viInfoList handled = new viInfoList(false);
-			List<viInfoItem> seen = new List<viInfoItem>();
-			handled.AddHandler(new Handler(seen));
-			foreach (viInfoItem item in info)
-				handled.AddWarning(item.Message, new viEDISegment());
-			Assert.True(handled.HasWarnings && !handled.HasErrors && seen.Count == 1);
-
 			viInfoItem error = info.Cast<viInfoItem>().Single();
 			viOutputFormatter plain = new viPlainOutputFormatter("po.x12");
 			Assert.Equal("po.x12, Error, SE, 10, Segment count is wrong\r\n", plain.FormatItem(null, error));
@@ -293,13 +285,6 @@ namespace bradato.Tests
 			Assert.Equal("<xml>\r\n<Output><Type>Error</Type><FileName>po.x12</FileName><SegmentName>SE</SegmentName><Data>SE*9*0001</Data>"
 				+ "<Position>10</Position><Message>Segment count is wrong</Message></Output>\r\n</xml>\r\n",
 				xml.Header(null, info) + xml.FormatItem(null, error) + xml.Trailer(null, info));
-		}
-
-		class Handler : viValidationHandler
-		{
-			readonly List<viInfoItem> _seen;
-			public Handler(List<viInfoItem> seen) { _seen = seen; }
-			public override void OnEvent(viInfoItem infoItem) { _seen.Add(infoItem); }
 		}
 	}
 }

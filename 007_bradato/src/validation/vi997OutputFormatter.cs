@@ -17,6 +17,8 @@ namespace bradato.validation
 		private string m_segmSep;
 		private string m_elemSep;
 		private int m_segmentCount;
+		// Items of the info list that the acknowledgements of earlier messages took
+		private int m_itemsTaken;
 		#endregion
 
 		#region Public methods
@@ -29,7 +31,7 @@ namespace bradato.validation
 		}
 
 		/// <summary>
-		/// Create the whole acknowledgement: ISA, then per group GS, ST, AK1, AK2 to AK5 per
+		/// Create the whole acknowledgement: ISA, then per group GS, ST, AK1, AK2, AK3 and AK5 per
 		/// transaction, AK9, SE and GE, then IEA
 		/// </summary>
 		public override string Header(viMessage msg, viInfoList infoList)
@@ -47,6 +49,13 @@ namespace bradato.validation
 			viSegment gs = null;
 			viSegment st = null;
 			int[] counts = new int[2];
+			// Only the items added since the previous message belong to this one.
+			ArrayList items = new ArrayList();
+			int index = 0;
+			foreach (viInfoItem item in infoList)
+				if (index++ >= m_itemsTaken)
+					items.Add(item);
+			m_itemsTaken = index;
 
 			foreach (viSegment segm in msg)
 			{
@@ -55,7 +64,7 @@ namespace bradato.validation
 				if (st != null && (segm.Name == "ST" || segm.Name == "GS" || segm.Name == "GE" || segm.Name == "IEA"))
 				{
 					// A transaction without SE ends before the next envelope segment.
-					AppendTransaction(body, st, segm.Position - 1, infoList, counts);
+					AppendTransaction(body, st, segm.Position - 1, items, counts);
 					st = null;
 				}
 				if (gs != null && (segm.Name == "GS" || segm.Name == "GE" || segm.Name == "IEA"))
@@ -76,12 +85,12 @@ namespace bradato.validation
 					st = segm;
 				if (segm.Name == "SE" && st != null)
 				{
-					AppendTransaction(body, st, segm.Position, infoList, counts);
+					AppendTransaction(body, st, segm.Position, items, counts);
 					st = null;
 				}
 			}
 			if (st != null)
-				AppendTransaction(body, st, int.MaxValue, infoList, counts);
+				AppendTransaction(body, st, int.MaxValue, items, counts);
 			if (gs != null)
 			{
 				AppendGroup(sb, gs, body, null, counts);
@@ -149,48 +158,33 @@ namespace bradato.validation
 		}
 
 		/// <summary>
-		/// AK2, AK3/AK4 and AK5 of one transaction: the errors of its segments (positions from ST
+		/// AK2, AK3 and AK5 of one transaction: the errors of its segments (positions from ST
 		/// to end) reject it. counts holds the transactions received and accepted.
 		/// </summary>
-		private void AppendTransaction(StringBuilder body, viSegment st, int end, viInfoList infoList, int[] counts)
+		private void AppendTransaction(StringBuilder body, viSegment st, int end, ArrayList items, int[] counts)
 		{
-			ArrayList errors = new ArrayList();
-			foreach (viInfoItem item in infoList)
-				if (item.Type == viInfoItemType.Error && item.Position >= st.Position && item.Position <= end)
-					errors.Add(item);
+			// The segments in error in segment order, each with its first item that has a code.
+			SortedList segments = new SortedList();
+			foreach (viInfoItem item in items)
+				if (item.Type == viInfoItemType.Error && item.Position >= st.Position && item.Position <= end
+					&& (!segments.Contains(item.Position) || ((viInfoItem)segments[item.Position]).ErrorCode == viInfoItem.NoErrorCode))
+					segments[item.Position] = item;
 			counts[0]++;
-			if (errors.Count == 0)
+			if (segments.Count == 0)
 				counts[1]++;
 			if (m_def.GroupOnly)
 				return;
 
 			Append(body, "AK2", Element(st, 0), Element(st, 1));
 			if (m_def.UseAK3)
-			{
-				int position = -1;
-				foreach (viInfoItem item in errors)
+				foreach (viInfoItem item in segments.Values)
 				{
-					if (item.Position == position)
-						continue;
-					position = item.Position;
-					// A segment error's own code, or 8 when only its elements are in error.
-					string code = "";
-					foreach (viInfoItem other in errors)
-						if (other.Position == position && code.Length == 0)
-						{
-							if (other.ElementPosition == 0 && other.ErrorCode != viInfoItem.NoErrorCode)
-								code = other.ErrorCode.ToString();
-							else if (other.ElementPosition > 0)
-								code = viInfoItem.SegmentHasElemErrors.ToString();
-						}
-					Append(body, "AK3", item.SegmentName, (position - st.Position + 1).ToString(), "", code);
-					foreach (viInfoItem other in errors)
-						if (other.Position == position && other.ElementPosition > 0 && other.ErrorCode != viInfoItem.NoErrorCode)
-							Append(body, "AK4", other.ElementPosition.ToString(), "", other.ErrorCode.ToString());
+					// A segment error's own code, or 8: the segment has data element errors.
+					int code = item.ErrorCode == viInfoItem.NoErrorCode ? viInfoItem.SegmentHasElemErrors : item.ErrorCode;
+					Append(body, "AK3", item.SegmentName, (item.Position - st.Position + 1).ToString(), "", code.ToString());
 				}
-			}
 			// Rejected with 5: one or more segments in error.
-			if (errors.Count == 0)
+			if (segments.Count == 0)
 				Append(body, "AK5", "A");
 			else
 				Append(body, "AK5", "R", "5");

@@ -4,20 +4,13 @@ namespace bradato.validation
 {
 	/// <summary>
 	/// One error, warning or information about a segment. The error codes are the X12 segment
-	/// syntax error codes, or the element syntax error codes for an item about the element at
-	/// ElementPosition.
+	/// syntax error codes.
 	/// </summary>
 	public class viInfoItem
 	{
 		public const int NoErrorCode = 0;
 		public const int SegmentExceedsMaxUse = 5;
 		public const int SegmentHasElemErrors = 8;
-		public const int ElemMandatoryMissing = 1;
-		public const int ElemTooShort = 4;
-		public const int ElemTooLong = 5;
-		public const int ElemInvalidCharacter = 6;
-		public const int ElemInvalidCodeValue = 7;
-		public const int ElemInvalidDate = 8;
 
 		private viInfoItemType m_type;
 		private string m_message;
@@ -27,11 +20,9 @@ namespace bradato.validation
 		private int m_segmentOffset;
 		private string m_transactionControlNumber;
 		private int m_errorCode;
-		private int m_elementPosition;
 
-		public viInfoItem(viInfoItemType type, string message, bradato.parser.viSegment segm, string transactionControlNumber, int errorCode, int elementPosition)
+		public viInfoItem(viInfoItemType type, string message, bradato.parser.viSegment segm, string transactionControlNumber, int errorCode)
 		{
-			m_elementPosition = elementPosition;
 			m_type = type;
 			m_message = message;
 			m_segmentName = segm.Name;
@@ -89,14 +80,6 @@ namespace bradato.validation
 		public int ErrorCode
 		{
 			get { return m_errorCode; }
-		}
-
-		/// <summary>
-		/// Position of the element in its segment, from 1; 0 for an item about the whole segment
-		/// </summary>
-		public int ElementPosition
-		{
-			get { return m_elementPosition; }
 		}
 
 		/// <summary>

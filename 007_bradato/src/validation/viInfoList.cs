@@ -5,7 +5,8 @@ namespace bradato.validation
 {
 	/// <summary>
 	/// The items a validation produces, handed to each registered handler as they come. With
-	/// suppressMultipleNotifications only the first item about a segment is kept.
+	/// suppressMultipleNotifications only the first item about a segment is kept; items about no
+	/// segment (an unreadable input, a parser error) are all kept.
 	/// </summary>
 	public class viInfoList : IEnumerable
 	{
@@ -16,7 +17,6 @@ namespace bradato.validation
 		private string m_interchangeControlNumber = "";
 		private string m_groupControlNumber = "";
 		private string m_transactionControlNumber = "";
-		private int m_elementPosition = 0;
 
 		public viInfoList(bool suppressMultipleNotifications)
 		{
@@ -40,17 +40,17 @@ namespace bradato.validation
 		{
 			if (segm.Name == "ISA" || segm.Name == "IEA")
 				m_interchangeError = true;
-			Add(new viInfoItem(viInfoItemType.Error, message, segm, m_transactionControlNumber, errorCode, m_elementPosition));
+			Add(new viInfoItem(viInfoItemType.Error, message, segm, m_transactionControlNumber, errorCode));
 		}
 
 		public void AddWarning(string message, bradato.parser.viSegment segm)
 		{
-			Add(new viInfoItem(viInfoItemType.Warning, message, segm, m_transactionControlNumber, viInfoItem.NoErrorCode, m_elementPosition));
+			Add(new viInfoItem(viInfoItemType.Warning, message, segm, m_transactionControlNumber, viInfoItem.NoErrorCode));
 		}
 
 		private void Add(viInfoItem item)
 		{
-			if (m_suppressMultipleNotifications)
+			if (m_suppressMultipleNotifications && item.SegmentName.Length > 0)
 				foreach (viInfoItem other in m_items)
 					if (other.SegmentOffset == item.SegmentOffset && other.SegmentName == item.SegmentName)
 						return;
@@ -69,7 +69,6 @@ namespace bradato.validation
 			m_interchangeControlNumber = "";
 			m_groupControlNumber = "";
 			m_transactionControlNumber = "";
-			m_elementPosition = 0;
 		}
 
 		public bool HasErrors
@@ -114,15 +113,6 @@ namespace bradato.validation
 		{
 			get { return m_transactionControlNumber; }
 			set { m_transactionControlNumber = value; }
-		}
-
-		/// <summary>
-		/// Element checked now, from 1 (0 between elements); given to each item added.
-		/// </summary>
-		public int ElementPosition
-		{
-			get { return m_elementPosition; }
-			set { m_elementPosition = value; }
 		}
 
 		public IEnumerator GetEnumerator()

@@ -183,15 +183,14 @@ namespace bradato.validation
 				if(objDef.Length != inputData.Length)
 					infoList.AddError("Length validation failed for [" + objDef.ToString() + "] Expected length ["
 										+ objDef.Length + "] actual [" 
-										+ inputData.Length + "]",  segm,
-										inputData.Length < objDef.Length ? viInfoItem.ElemTooShort : viInfoItem.ElemTooLong);
+										+ inputData.Length + "]",  segm);
 		}
 		public void CheckBlank(viBaseElementDef objDef, string inputData, viInfoList infoList, viSegment segm)
 		{
 			if(objDef.AllowBlank == false)
 				if(inputData == null || inputData.Length == 0)
 					infoList.AddError("Input data is blank for [" + objDef.ToString() + "]",
-										segm, viInfoItem.ElemMandatoryMissing);
+										segm);
 		}
 		public void CheckMandatory(int index, viObjectDef objParent, viInfoList infoList, viSegment segm)
 		{
@@ -205,18 +204,11 @@ namespace bradato.validation
 				{
 					objBaseDef = (viBaseElementDef)objParent[i];
 					if(objBaseDef.Mandatory == true)
-					{
-						// Elements missing at the end of a segment are named by their position.
-						if(objParent is viSegmentDef)
-							infoList.ElementPosition = i + 1;
 						infoList.AddError("Mandatory item is missing [" 
 										  + objBaseDef.ToString() + "]", 
-										  segm, viInfoItem.ElemMandatoryMissing);
-					}
+										  segm);
 				}
 			}
-			if(objParent is viSegmentDef)
-				infoList.ElementPosition = 0;
 		}
 		public void CheckFormat(viBaseElementDef objDef, string inputData, viInfoList infoList, viSegment segm)
 		{
@@ -250,7 +242,7 @@ namespace bradato.validation
 			}
 			if(matched == false)
 				infoList.AddError("Format for item [" + objDef.Name + "] did not match input data [" + inputData + "]",
-									segm, objDef.FormatType == viFormatType.DateTime ? viInfoItem.ElemInvalidDate : viInfoItem.ElemInvalidCharacter);
+									segm);
 		}
 		public void CheckValues(viBaseElementDef objDef, string inputData, viInfoList infoList, viSegment segm)
 		{
@@ -273,7 +265,7 @@ namespace bradato.validation
 					infoList.AddError("Allowed values for the item [" + objDef.Name
 											+ "] did not match input data [" 
 											+ strInput + "]",
-											segm, viInfoItem.ElemInvalidCodeValue);
+											segm);
 			}
 			strValues = objDef.DisallowedValues;
 			if(strValues != null && strValues.Length > 0)
@@ -286,7 +278,7 @@ namespace bradato.validation
 						infoList.AddError("Disallowed value for the item [" + objDef.Name
 											+ "] matched input data [" 
 											+ strInput + "]",
-											segm, viInfoItem.ElemInvalidCodeValue);
+											segm);
 					}
 				}
 			}
@@ -301,7 +293,6 @@ namespace bradato.validation
 			viElementDef	objElemDef;
 			foreach(viEDIElement elem in segm)
 			{
-				infoList.ElementPosition = idx + 1;
 				if(idx < objSegm.Count)
 				{
 					objDef = objSegm[idx];
@@ -316,7 +307,6 @@ namespace bradato.validation
 					infoList.AddWarning("There are more elements in input than is defined in definitions", segm);
 				idx++;
 			}
-			infoList.ElementPosition = 0;
 			CheckPostScript(objSegm, segm.Data, infoList, segm);
 			CheckMandatory(idx, objSegm, infoList, segm);
 			return retVal;
