@@ -54,6 +54,16 @@ namespace bradato.Tests
 			Assert.True(viConfigHandler.ReadBool("on", false));
 			Assert.Equal(3, viConfigHandler.ReadInt("missing", 3));
 			Assert.Single(System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(file), "key=\"name\""));
+
+			// The default App.Config stays where it was first used when the working directory changes.
+			string dir = TestJobs.NewTempDir();
+			Directory.CreateDirectory(Path.Combine(dir, "sub"));
+			Compile(dir, "cfg.exe", @"class Cfg { static void Main(string[] a) { System.IO.Directory.SetCurrentDirectory(a[0]);
+				bradato.foundation.config.viConfigHandler.WriteString(""k"", ""v""); System.IO.Directory.SetCurrentDirectory(""sub"");
+				System.Console.Write(bradato.foundation.config.viConfigHandler.ReadString(""k"", ""none"")); } }");
+			string output;
+			TestJobs.RunProgram(Path.Combine(dir, "cfg.exe"), "\"" + dir + "\"", null, out output);
+			Assert.Equal("v", output);
 		}
 
 		[Fact]
@@ -128,6 +138,10 @@ namespace bradato.Tests
 			ini["url"] = "a=b";
 			ini.Write(Path.Combine(dir, "my.ini"));
 			Assert.Equal("a=b", new viIniFile(Path.Combine(dir, "my.ini"))["url"]);
+			File.WriteAllText(Path.Combine(dir, "twice.ini"), "k=1\r\nk=2\r\n");
+			viIniFile twice = new viIniFile(Path.Combine(dir, "twice.ini"));
+			twice.Read(Path.Combine(dir, "twice.ini"));
+			Assert.Equal("2", twice["k"]);
 
 			viSequence seq = new viSequence();
 			seq.UseAssemblyPath = false;
@@ -161,7 +175,7 @@ namespace bradato.Tests
 		public void ConsoleSpinerTurns()
 		{
 			viConsoleSpiner spiner = new viConsoleSpiner();
-			Assert.Equal("-\\-/", Captured(delegate { for (int i = 0; i < 4; i++) spiner.Turn(); }));
+			Assert.Equal("-\\|/", Captured(delegate { for (int i = 0; i < 4; i++) spiner.Turn(); }));
 		}
 
 		[Fact]
@@ -236,6 +250,8 @@ namespace plug {
 		{
 			string dir = TestJobs.NewTempDir();
 			Compile(dir, "Plug.dll", PlugSource);
+			Compile(dir, "Plug2.dll", @"namespace plug { public class Tools { public string Upper(int id, string data, string p) { return ""two""; } } }");
+			File.WriteAllText(Path.Combine(dir, "native.dll"), "not a .NET assembly");
 			Compile(dir, "host.exe", @"class Host { static void Main() {
 				bradato.foundation.plugin.viAddInEngine e = new bradato.foundation.plugin.viAddInEngine();
 				e.Load(); e.Run(""greeter""); e.Run(""refuser""); e.Unload(""greeter"", true); e.Run(""greeter""); } }");
@@ -248,9 +264,16 @@ namespace plug {
 			Assert.Contains("Plug:plug.Tools:Number", found);
 			Assert.Contains("bradato.foundation:bradato.foundation.plugin.viPluginCall:Execute", found);
 			Assert.DoesNotContain("Plug:plug.Tools:Two", found);
+			string mixed = TestJobs.NewTempDir();
+			Compile(mixed, "Dep.dll", "public class Dep { }");
+			CompilerParameters cp = new CompilerParameters(new[] { Path.Combine(mixed, "Dep.dll") }, Path.Combine(mixed, "Mixed.dll"));
+			Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(cp, "public class Bad : Dep { } public class Good { public string Upper(int i, string d, string p) { return d; } }").Errors.HasErrors);
+			File.Delete(Path.Combine(mixed, "Dep.dll"));
+			Assert.Contains("bradato.foundation:bradato.foundation.plugin.viPluginCall:Execute", new viPluginInfo().SearchDir(mixed).ToArray());
 
 			viPluginEngine engine = new viPluginEngine(dir);
 			Assert.Equal("7:ABC!", new viPluginCall(engine, "Plug:plug.Tools:Upper").Execute(7, "abc", "!"));
+			Assert.Equal("two", new viPluginCall(engine, "Plug2:plug.Tools:Upper").Execute(7, "abc", "!"));
 			viPluginRunException failed = Assert.Throws<viPluginRunException>(() => new viPluginCall(engine, "Plug:plug.Tools:Fail").Execute(1, "", ""));
 			Assert.IsType<ArgumentException>(failed.InnerException.InnerException);
 			Assert.Contains("return type", Assert.Throws<viPluginRunException>(() => new viPluginCall(engine, "Plug:plug.Tools:Number").Execute(1, "", "")).Message);

@@ -13,9 +13,10 @@ namespace bradato.foundation.config
     }
 
     /// <summary>
-    /// Relative path, so it resolves against the current working directory, not the program folder.
+    /// Resolved once against the working directory of the first use, so a later change of the
+    /// working directory (a file dialog) does not move it.
     /// </summary>
-    private static string _configurationPath = "App.Config";
+    private static string _configurationPath = Path.GetFullPath("App.Config");
 
     /// <summary>
     /// Allows the user to set the path to the .config file.

@@ -29,29 +29,34 @@ namespace bradato.foundation.config
 			// missing file.
 			StreamReader sr = new StreamReader(new FileStream(strFileName, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read ));
 
-			// Always begin reading from the beginning of the file.
-			sr.BaseStream.Seek(0, SeekOrigin.Begin);
-      String s;
-
-			while(true)
+			try
 			{
-				if((s = sr.ReadLine()) == null)
-					break;
+				// Always begin reading from the beginning of the file.
+				sr.BaseStream.Seek(0, SeekOrigin.Begin);
+				String s;
 
-				// Split at the first '=', so the value may hold '=' signs; lines without '=' are
-				// skipped.
-				int nEqu = s.IndexOf('=');
-				if( nEqu > -1)
+				while(true)
 				{
-					string sKey = s.Substring(0, nEqu);
-					string sVal = s.Substring(nEqu + 1);
+					if((s = sr.ReadLine()) == null)
+						break;
 
-					// add to Hashtable
-					Add(sKey, sVal);
+					// Split at the first '=', so the value may hold '=' signs; lines without '=' are
+					// skipped.
+					int nEqu = s.IndexOf('=');
+					if( nEqu > -1)
+					{
+						string sKey = s.Substring(0, nEqu);
+						string sVal = s.Substring(nEqu + 1);
+
+						// add to Hashtable; a key read again keeps its last value
+						this[sKey] = sVal;
+					}
 				}
 			}
-
-			sr.Close();
+			finally
+			{
+				sr.Close();
+			}
 		} // ReadFile
 
 

@@ -39,7 +39,7 @@ namespace bradato.foundation.config
       RegistryKey rk = Registry.CurrentUser;
 
       // if key not exist - create them
-      rk.CreateSubKey(m_strKeyName);
+      rk.CreateSubKey(m_strKeyName).Close();
 
       // open sub key
       RegistryKey rkSub = rk.OpenSubKey(m_strKeyName, true);

@@ -55,9 +55,9 @@ namespace bradato.foundation.config
         // load file with sequence
         ini.Read(strPath + m_strIniFile);
       }
-      catch(Exception)
+      catch(FileNotFoundException)
       {
-        // if no such file then create new sequence
+        // if no such file then create new sequence; a file that can't be read is not overwritten
       }
 
       // first sequence

@@ -28,7 +28,7 @@ namespace bradato.foundation.console
           Console.Write("\\");
           break;
         case 3:
-          Console.Write("-");
+          Console.Write("|");
           break;
       }
 

@@ -46,7 +46,7 @@ namespace bradato.foundation.plugin
 
 		/// <summary>
 		/// Loads every dll in the entry assembly's folder, including the application's own. A file
-		/// that is not a .NET assembly makes LoadFile throw and stops the scan.
+		/// that is not a .NET assembly is passed over.
 		/// </summary>
 		public void Load()
 		{
@@ -54,7 +54,15 @@ namespace bradato.foundation.plugin
 			string[] dllNames = Directory.GetFiles(appDir, "*.dll");
 			foreach (string dll in dllNames)
 			{
-				Assembly appAssembly = Assembly.LoadFile(dll);
+				Assembly appAssembly;
+				try
+				{
+					appAssembly = Assembly.LoadFile(dll);
+				}
+				catch (BadImageFormatException)
+				{
+					continue;
+				}
 				foreach (Type type in appAssembly.GetExportedTypes())
 				{
 					// Activator needs a public parameterless constructor.

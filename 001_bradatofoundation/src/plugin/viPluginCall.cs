@@ -67,7 +67,7 @@ namespace bradato.foundation.plugin
 			args[1] = strData;
 			args[2] = strParams;
 			
-      MethodInfo mi = tp.GetMethod(m_strMethod);
+      MethodInfo mi = tp.GetMethod(m_strMethod, new Type[] { typeof(int), typeof(string), typeof(string) });
       if(mi == null)
         throw new viPluginRunException("Plug-in method "+m_strMethod+" not found");
 

@@ -53,25 +53,26 @@ namespace bradato.foundation.plugin
 
     public System.Type LoadType(Assembly assy, string strType)
     {
-      // Keyed by type name only, so two assemblies with the same type name share the first one
-      // loaded.
-      if(m_typeTable.ContainsKey(strType))
-        return (System.Type) m_typeTable[strType];
+      // Keyed by assembly and type name, so two assemblies with the same type name keep their own.
+      string strKey = assy.FullName + ":" + strType;
+      if(m_typeTable.ContainsKey(strKey))
+        return (System.Type) m_typeTable[strKey];
 
       System.Type tp = assy.GetType(strType);
-      m_typeTable.Add(strType, tp);
+      m_typeTable.Add(strKey, tp);
 
       return tp;
     }
 
     public object CreateInstance(Assembly assy, string fullName)
     {
-      if(m_objTable.ContainsKey(fullName))
-        return (object) m_objTable[fullName];
+      string strKey = assy.FullName + ":" + fullName;
+      if(m_objTable.ContainsKey(strKey))
+        return (object) m_objTable[strKey];
 
       // A null instance is still cached, so a failed creation keeps returning null.
       object obj = assy.CreateInstance(fullName);
-      m_objTable.Add(fullName, obj);
+      m_objTable.Add(strKey, obj);
 
       return obj;
     }

@@ -34,12 +34,30 @@ namespace bradato.foundation.plugin
         string strAssyName = strAsmb.Substring(j+1, strAsmb.Length - j - 5);
 
         // подгружаем возможные сборки
-        System.Reflection.Assembly assy = System.Reflection.Assembly.LoadFrom(strAsmb);
+        System.Reflection.Assembly assy;
+        try
+        {
+          assy = System.Reflection.Assembly.LoadFrom(strAsmb);
+        }
+        catch(BadImageFormatException)
+        {
+          // not a .NET assembly (a native dll): nothing to list
+          continue;
+        }
 
         // сканируем сборки в порисках типов плугинов
         foreach(System.Reflection.Module modl in assy.GetLoadedModules())
         {
-          Type[] atp = modl.GetTypes();
+          Type[] atp;
+          try
+          {
+            atp = modl.GetTypes();
+          }
+          catch(Exception)
+          {
+            // a type that can't load (a missing reference) leaves out this module, not the scan
+            continue;
+          }
 
           // для всех типов
           foreach(System.Type tp in atp)

@@ -199,6 +199,11 @@ namespace bradato.foundation.script
 			}
 			Type t = m_objectInstance.GetType();
 			m_methodInfo = t.GetMethod(m_method);
+			if(m_methodInfo==null)
+			{
+				m_output = "Unable to find method.";
+				return false;
+			}
 
 			return true;
 		}
