@@ -111,6 +111,9 @@ namespace bradato.Tests
 				Run("<readftp" + login + " pattern='*.edi' standardftp='false'/><writeftp" + login + " dir='out' pattern='%source%'/>");
 				Assert.Equal(new[] { "a b.edi", "c.edi" }, ftp.Names("out"));
 				Assert.Equal("first", ftp.Text("out/a b.edi"));
+				// NLST lists the folder too: its download fails, after the files, and none of them is deleted.
+				Assert.Throws<WebException>(() => Run("<readftp" + login + " pattern='*.edi' readonlymode='false'/>"));
+				Assert.Equal(new[] { "a b.edi", "c.edi", "out", "sub.edi" }, ftp.Names(""));
 			}
 		}
 

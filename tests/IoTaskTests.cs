@@ -68,6 +68,12 @@ namespace bradato.Tests
 			Assert.Equal(new[] { "part0.x12", "part1.x12" }, Names(outDir));
 			Assert.Equal(Isa1, Text(outDir, "part0.x12"));
 			Assert.Equal(Isa2, Text(outDir, "part1.x12"));
+
+			// A file that can't be read fails the task before any file is deleted.
+			string lockedDir = Files("a.txt", "A", "b.txt", "B");
+			using (File.Open(Path.Combine(lockedDir, "b.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+				Assert.Throws<IOException>(() => Run("<readfiles dir='" + lockedDir + "' pattern='*.txt' sortorder='Ascending' readonlymode='false'/>"));
+			Assert.Equal(new[] { "a.txt", "b.txt" }, Names(lockedDir));
 		}
 
 		[Theory]
@@ -110,6 +116,13 @@ namespace bradato.Tests
 				+ "<writefiles dir='" + outDir + "' pattern='none.txt'><echo message='written'/></writefiles>");
 			Assert.Empty(echo.Lines);
 			Assert.False(File.Exists(Path.Combine(outDir, "none.txt")));
+
+			// Unicode and European_8bit write and read the text in that encoding.
+			string textDir = Files("t.txt", "Gr\u00fc\u00dfe");
+			Run("<readfiles dir='" + textDir + "' pattern='t.txt'/><writefiles dir='" + textDir + "' pattern='u16.txt' encoding='Unicode'/><clearq/>"
+				+ "<readfiles dir='" + textDir + "' pattern='u16.txt' encoding='Unicode'/><writefiles dir='" + textDir + "' pattern='l1.txt' encoding='European_8bit'/>");
+			Assert.Equal(Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes("Gr\u00fc\u00dfe")), File.ReadAllBytes(Path.Combine(textDir, "u16.txt")));
+			Assert.Equal(new byte[] { 0x47, 0x72, 0xfc, 0xdf, 0x65 }, File.ReadAllBytes(Path.Combine(textDir, "l1.txt")));
 		}
 
 		[Fact]
@@ -236,9 +249,9 @@ namespace bradato.Tests
 					+ "<writehttp server='" + prefix + "in' method='PUT' contenttype='text/plain'/>");
 				Assert.Equal(new[] { "got" }, echo.Lines);
 				Assert.Equal(binary, File.ReadAllBytes(Path.Combine(outDir, "0-bin.dat")));
-				Assert.Equal("line1line2", Text(outDir, "1-text.txt"));
+				Assert.Equal("line1\r\nline2\r\n", Text(outDir, "1-text.txt"));
 				Assert.Equal(3, received.Count);
-				Assert.Equal(new[] { "PUT text/plain line1line2", "PUT text/plain line1line2" }, received.Skip(1));
+				Assert.Equal(new[] { "PUT text/plain line1\r\nline2\r\n", "PUT text/plain line1\r\nline2\r\n" }, received.Skip(1));
 			}
 			finally
 			{
@@ -269,18 +282,22 @@ namespace bradato.Tests
 					+ "<writesmtp" + mail + " subject='Body' pattern='x' useattachments='false' body='Data: '/>"
 					+ "<onerrorsmtp" + mail + " subject='Failed' body='see below' senderror='true'><fail message='disk full'/></onerrorsmtp>"
 					+ "<onerrorsmtp" + mail + " subject='Alarm'><fail message='no body'/></onerrorsmtp>"
-					+ "<echo message='after'/>");
+					+ "<echo message='after'/>"
+					// The second message has lost its only buffer: no mail for it.
+					+ "<clearq/><readfiles dir='" + inDir + "' pattern='a.txt'/><readfiles dir='" + inDir + "' pattern='b.txt'/><filterq contains='second'/>"
+					+ "<writesmtp" + mail + " subject='Only %source%' pattern='x'/>");
 				Assert.Equal(new[] { "sent", "ERROR caught: disk full. Processing continues.", "ERROR caught: no body. Processing continues.", "after" }, echo.Lines);
 
 				string newDir = Path.Combine(maildir, "new");
 				string[] mails = new string[0];
-				for (int i = 0; i < 100 && mails.Length < 5; i++)
+				for (int i = 0; i < 100 && mails.Length < 6; i++)
 				{
 					Thread.Sleep(100);
 					if (Directory.Exists(newDir))
 						mails = Directory.GetFiles(newDir).Select(File.ReadAllText).ToArray();
 				}
-				Assert.Equal(5, mails.Length);
+				Thread.Sleep(500);
+				Assert.Equal(6, Directory.GetFiles(newDir).Length);
 				Func<string, string> bySubject = s => mails.Single(m => m.Contains("Subject: " + s + "\n") || m.Contains("Subject: " + s + "\r\n"));
 				Assert.DoesNotContain("see below", bySubject("Notice") + bySubject("Alarm"));
 				string files = bySubject("Files b.txt");
@@ -288,6 +305,7 @@ namespace bradato.Tests
 				Assert.Contains("att-b.txt", files);
 				Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("second file")), files);
 				Assert.Contains("Data: first filesecond file", bySubject("Body"));
+				Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("first file")), bySubject("Only a.txt"));
 				string failed = bySubject("Failed");
 				Assert.Contains("see below", failed);
 				Assert.Contains("ERROR: disk full", failed);

@@ -97,14 +97,15 @@ namespace bradato.Tests
 		{
 			Mail("1", Plain);
 			Mail("2", Multipart);
+			Mail("3", "From: a@example.org\nTo: bob@example.org\n\nNo subject\n");
 			string outDir = TestJobs.NewTempDir();
 			string[] lines = Run("<readpop3" + _server + " password='secret' subjectcontains='file' attachmentsonly='true' readonlymode='false'>"
 				+ "<echo message='read'/></readpop3><writefiles dir='" + outDir + "' pattern='%source%'/>");
 			Assert.Equal(new[] { "read" }, lines);
 			Assert.Equal(new[] { "data.bin" }, Directory.GetFiles(outDir).Select(Path.GetFileName));
-			Assert.Equal(1, MailCount());
+			Assert.Equal(2, MailCount());
 
-			// The plain mail has no attachment: nothing is queued and no nested task runs, but the mail goes.
+			// The mails left have no attachment: nothing is queued and no nested task runs, but the mails go.
 			lines = Run("<clearq/><readpop3" + _server + " password='secret' attachmentsonly='true' readonlymode='false'>"
 				+ "<echo message='read'/></readpop3><ifqnotempty><echo message='queued'/></ifqnotempty>");
 			Assert.Empty(lines);

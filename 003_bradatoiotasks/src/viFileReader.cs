@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 
 namespace bradato.iotasks
 {
@@ -10,10 +11,12 @@ namespace bradato.iotasks
 	{
 		private string _fileName;
 		private FileStream _stream;
+		private viEncoding _encoding;
 
-		public viFileReader(string fileName, bool complete)
+		public viFileReader(string fileName, bool complete, viEncoding encoding)
 		{
 			_fileName = fileName;
+			_encoding = encoding;
 			if (complete)
 			{
 				// Waits until the file has not been written for 4 seconds, at most 29 times.
@@ -33,6 +36,10 @@ namespace bradato.iotasks
 			int read = 0, count;
 			while (read < bytes.Length && (count = _stream.Read(bytes, read, bytes.Length - read)) > 0)
 				read += count;
+			// ASCII, the default, keeps the bytes as they are, so binary files pass unchanged; Unicode
+			// and European_8bit files are read as text in that encoding.
+			if (_encoding != viEncoding.ASCII)
+				return new viByteBuffer(new StringBuilder(new StreamReader(new MemoryStream(bytes, 0, read), viFileWriter.GetEncoding(_encoding)).ReadToEnd()), _fileName);
 			viByteBuffer buffer = new viByteBuffer(_fileName);
 			buffer.Append(bytes, read);
 			return buffer;

@@ -70,18 +70,20 @@ namespace bradato.iotasks
             try
             {
                 // The name uses MSMQ path syntax, e.g. .\myQueue for a local queue.
-                MessageQueue mq = new MessageQueue(_msmqname);
-                TimeSpan ts = new TimeSpan(0, 0, _seconds);
-                // Messages are received until one wait times out; only that timeout ends the loop
-                // normally.
-                while (true)
+                using (MessageQueue mq = new MessageQueue(_msmqname))
                 {
-                    Message mess = mq.Receive(ts);
-                    // Every buffer is named "msmq" and holds the text form of the received
-                    // message's body.
-                    viByteBuffer messageBuffer = new viByteBuffer(new StringBuilder(mess.Body.ToString()), "msmq");
-                    mpm.Add(messageBuffer);
-                    readSomething = true;
+                    TimeSpan ts = new TimeSpan(0, 0, _seconds);
+                    // Messages are received until one wait times out; only that timeout ends the
+                    // loop normally.
+                    while (true)
+                    {
+                        Message mess = mq.Receive(ts);
+                        // Every buffer is named "msmq" and holds the text form of the received
+                        // message's body.
+                        viByteBuffer messageBuffer = new viByteBuffer(new StringBuilder(mess.Body.ToString()), "msmq");
+                        mpm.Add(messageBuffer);
+                        readSomething = true;
+                    }
                 }
             }
             catch (MessageQueueException mqe)

@@ -61,16 +61,17 @@ namespace bradato.iotasks
             {
                 // The queue path is read through the msmqname property, for example .\myQueue for
                 // a local queue.
-                MessageQueue messageQueue = new MessageQueue(msmqname);
-
-                foreach (viIOMessage message in viQueueUtils.GetQueue(Job, _queueName))
+                using (MessageQueue messageQueue = new MessageQueue(msmqname))
                 {
-                    foreach (viBuffer buffer in message)
+                    foreach (viIOMessage message in viQueueUtils.GetQueue(Job, _queueName))
                     {
-                        messageReceived = true;
-                        // Each buffer is sent as its own MSMQ message holding the buffer's string
-                        // form, not its raw bytes.
-                        messageQueue.Send(buffer.ToString());
+                        foreach (viBuffer buffer in message)
+                        {
+                            messageReceived = true;
+                            // Each buffer is sent as its own MSMQ message holding the buffer's
+                            // string form, not its raw bytes.
+                            messageQueue.Send(buffer.ToString());
+                        }
                     }
                 }
 

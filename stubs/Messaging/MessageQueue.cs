@@ -12,10 +12,17 @@ namespace System.Messaging
 	/// A queue kept as files in bradato-msmq/NAME under the temp folder (NAME: the path, e.g.
 	/// .\myQueue, with every char that is not a letter, digit, '-' or '_' made '_').
 	/// </summary>
-	public class MessageQueue
+	public class MessageQueue : IDisposable
 	{
 		private static int _sent = 0;
 		private string _dir;
+
+		/// <summary>
+		/// Nothing to release: each call opens and closes its own files.
+		/// </summary>
+		public void Dispose()
+		{
+		}
 
 		public MessageQueue(string path)
 		{

@@ -91,12 +91,15 @@ namespace bradato.iotasks.tasks {
             viPop3Client pop3 = new viPop3Client();
             // Connection failures are thrown here, before any child task runs.
             pop3.Connect(_server, _username, _password, _port);
-            if (pop3.Exists()) {
-                base.ExecuteTask();
+            try {
+                if (pop3.Exists()) {
+                    base.ExecuteTask();
+                }
             }
-            // Disconnect runs only after the children finish normally; if Exists or a child task
-            // throws, this line is not reached.
-            pop3.Disconnect();
+            finally {
+                // Disconnect runs also when Exists or a child task throws.
+                pop3.Disconnect();
+            }
         }
 
         #endregion

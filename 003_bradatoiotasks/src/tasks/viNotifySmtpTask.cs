@@ -93,10 +93,19 @@ namespace bradato.iotasks.tasks
             MailMessage mailMessage = new MailMessage(_from, _to);
             mailMessage.Body = _body;
             mailMessage.Subject = _subject;
-            // A new client is built per run, so nothing is held open between job executions.
+            // A new client is built per run and released after it, so nothing is held open between
+            // job executions.
             SmtpClient sc = new SmtpClient(_server, _port);
             // Send failures are not caught here and propagate to the enclosing task or job.
-            sc.Send(mailMessage);
+            try
+            {
+                sc.Send(mailMessage);
+            }
+            finally
+            {
+                mailMessage.Dispose();
+                sc.Dispose();
+            }
         }
     }
 }

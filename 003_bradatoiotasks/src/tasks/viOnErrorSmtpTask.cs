@@ -143,7 +143,15 @@ namespace bradato.iotasks.tasks
                     }
                     mailMessage.Subject = _subject;
                     SmtpClient sc = new SmtpClient(_server, _port);
-                    sc.Send(mailMessage);
+                    try
+                    {
+                        sc.Send(mailMessage);
+                    }
+                    finally
+                    {
+                        mailMessage.Dispose();
+                        sc.Dispose();
+                    }
                 }
                 catch (viJobExitException)
                 {

@@ -116,15 +116,17 @@ namespace bradato.iotasks.tasks
             {
                 // The reader is disposed before the file is deleted, so the delete does not hit an
                 // open handle.
-                using (viFileReader reader = new viFileReader(fileName, _complete))
+                using (viFileReader reader = new viFileReader(fileName, _complete, _encoding))
                     mpm.Add(reader.Read());
                 readSomething = true;
-                // A file is deleted only after its content has been added to the message.
-                if (!_readOnly)
-                    File.Delete(fileName);
             }
             // check if message contains incoming file data
             if (readSomething) queue.Enqueue(mpm);
+            // The files are deleted only once their message is queued, so a file that fails to
+            // read leaves them all in place.
+            if (!_readOnly)
+                foreach (string fileName in files)
+                    File.Delete(fileName);
             // execute children tasks
             if (queue.Count > 0)
             {

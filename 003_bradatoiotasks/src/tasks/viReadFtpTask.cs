@@ -210,12 +210,14 @@ namespace bradato.iotasks.tasks
                     // All files of one run go into a single message.
                     mpm.Add(data);
                     readSomething = true;
-                    // delete file if readOnly == false
-                    if (!_readOnly)
-                        ftpClient.DeleteRemoteFile(remoteFile);
                 }
                 // check if message contains incoming file data
                 if (readSomething) queue.Enqueue(mpm);
+                // delete files if readOnly == false, once their message is queued, so a failed
+                // download leaves them all on the server
+                if (!_readOnly)
+                    foreach (string remoteFile in files)
+                        ftpClient.DeleteRemoteFile(remoteFile);
                 // execute children tasks
                 if (queue.Count > 0)
                 {

@@ -74,19 +74,25 @@ namespace bradato.iotasks.tasks
                 Uri url = webresponse.ResponseUri;
                 if (!_binaryMode)
                 {
-                    // Text mode reads line by line and joins lines with no separator, so line
-                    // breaks are dropped, e.g. "a\r\nb" is stored as "ab".
+                    // Text mode reads line by line and ends each line with CRLF, e.g. "a\nb" is
+                    // stored as "a\r\nb\r\n".
                     System.IO.StreamReader objreader = new StreamReader(webresponse.GetResponseStream());
                     string sLine = "";
                     string sText = "";
                     int i = 0;
-                    while (sLine != null)
+                    try
                     {
-                        i++;
-                        sLine = objreader.ReadLine();
-                        if (sLine != null) sText += sLine;
+                        while (sLine != null)
+                        {
+                            i++;
+                            sLine = objreader.ReadLine();
+                            if (sLine != null) sText += sLine + "\r\n";
+                        }
                     }
-                    webresponse.Close();
+                    finally
+                    {
+                        webresponse.Close();
+                    }
                     queue.Enqueue(new viMultipartMessage(new viByteBuffer(new StringBuilder(sText), url.LocalPath)));
                     // Nested tasks always run after a fetch, unlike the other readers which check
                     // the queue first.
@@ -101,11 +107,17 @@ namespace bradato.iotasks.tasks
                     int bytesRead = 0, currPos = 0;
                     viByteBuffer dataBuffer = new viByteBuffer(url.LocalPath);
                     // currPos stays 0, so each read fills the buffer from its start.
-                    while ((bytesRead = inStream.Read(buffer, currPos, 1024)) > 0)
+                    try
                     {
-                        dataBuffer.Append(buffer, bytesRead);
+                        while ((bytesRead = inStream.Read(buffer, currPos, 1024)) > 0)
+                        {
+                            dataBuffer.Append(buffer, bytesRead);
+                        }
                     }
-                    webresponse.Close();
+                    finally
+                    {
+                        webresponse.Close();
+                    }
                     queue.Enqueue(new viMultipartMessage(dataBuffer));
                     base.ExecuteTask();
                 }

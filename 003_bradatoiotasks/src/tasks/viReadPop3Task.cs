@@ -129,8 +129,8 @@ namespace bradato.iotasks.tasks
                 {
                     viPop3Message message = pop3Client.Retrieve(inMessage);
                     // An email is skipped only when a filter is set and its subject lacks the
-                    // text, as a case-sensitive match; an email with no subject is never skipped.
-                    if (_subjectContains != null && _subjectContains.Length > 0 && message.Subject != null && message.Subject.IndexOf(_subjectContains) == -1) continue;
+                    // text, as a case-sensitive match; an email with no subject is skipped too.
+                    if (_subjectContains != null && _subjectContains.Length > 0 && (message.Subject == null || message.Subject.IndexOf(_subjectContains) == -1)) continue;
                     viMultipartMessage mpm = new viMultipartMessage();
                     // For multipart mail, body parts are kept unless attachmentsonly is set, and
                     // every non-body part is kept as binary or text data.

@@ -14,9 +14,6 @@ namespace bradato.iotasks.tasks
 	{
 		private string _dir;
 		private string _pattern;
-		/// <summary>
-		/// The encoding is stored here but is not passed to the writer below.
-		/// </summary>
 		private viEncoding _encoding = viEncoding.ASCII;
 		private bool _append = false;
 		private string _queueName = "";
@@ -105,7 +102,7 @@ namespace bradato.iotasks.tasks
 					string fileName = macro.FormatLong(_dir, _pattern, buffer.SourceName);
 					// With append false, buffers that map to the same file name overwrite each
 					// other and only the last one remains.
-					using (viFileWriter fileWriter = new viFileWriter(fileName, _append))
+					using (viFileWriter fileWriter = new viFileWriter(fileName, _encoding, _append))
 					{
 						fileWriter.Write (buffer);
 					}

@@ -97,9 +97,8 @@ namespace bradato.iotasks.tasks
 					request.ContentLength = data.Length;
 					// Only the request body is written; the response is closed unread, which frees
 					// the connection for the next buffer.
-					System.IO.Stream stream = request.GetRequestStream();
-					stream.Write(data, 0, data.Length);
-					stream.Close();
+					using (System.IO.Stream stream = request.GetRequestStream())
+						stream.Write(data, 0, data.Length);
 					request.GetResponse().Close();
 				}
 			}

@@ -139,7 +139,9 @@ namespace bradato.iotasks.tasks
 
 			foreach (viIOMessage message in queue)
 			{
-				// Each job message becomes one e-mail, with all its buffers gathered into it.
+				// Each job message becomes one e-mail, with all its buffers gathered into it; a message
+				// without buffers sends none.
+				bool hasBuffers = false;
 				MailMessage mail = new MailMessage(_from, _to);
 				mail.Body = _body;
 				SmtpClient client = new SmtpClient(_server, _port);
@@ -149,6 +151,7 @@ namespace bradato.iotasks.tasks
 				foreach(viBuffer buffer in message)
 				{	
 					messageReceived = true;
+					hasBuffers = true;
 
 					// The subject is set again for every buffer, so the last buffer's source name
 					// decides it.
@@ -167,10 +170,17 @@ namespace bradato.iotasks.tasks
 						mail.Attachments.Add(new Attachment(stream, fileName));
 					}
 				}
-				// This flag is never reset between messages, so once one buffer is seen, every
-				// later message is sent too, even with no buffers.
-				if (messageReceived)
-					client.Send(mail);
+				// The mail, its attachment streams and the client are released even when sending fails.
+				try
+				{
+					if (hasBuffers)
+						client.Send(mail);
+				}
+				finally
+				{
+					mail.Dispose();
+					client.Dispose();
+				}
 			}
 			// Child tasks run once, after all mails are sent.
 			if (messageReceived)

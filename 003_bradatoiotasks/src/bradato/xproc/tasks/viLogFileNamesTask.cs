@@ -100,9 +100,12 @@ namespace bradato.xproc.tasks {
                     // Opens in append mode once per buffer, so each line is on disk before the
                     // next; an empty queue writes nothing and creates no file.
                     using (StreamWriter sw = new StreamWriter(filepath, true)) {
-                        // Uses DateTime.Now regardless of the timestamp attribute, so every line
-                        // carries a time. Example: "<now>, job1, Processed in.txt".
-                        sw.Write(string.Format("{0}, {1}, {2} {3}\r\n", DateTime.Now.ToString(), Job.name, _message, buffer.SourceName));
+                        // Example: "<now>, job1, Processed in.txt"; without timestamp the line is
+                        // "job1, Processed in.txt".
+                        if (_timestamp)
+                            sw.Write(string.Format("{0}, {1}, {2} {3}\r\n", DateTime.Now.ToString(), Job.name, _message, buffer.SourceName));
+                        else
+                            sw.Write(string.Format("{0}, {1} {2}\r\n", Job.name, _message, buffer.SourceName));
                         sw.Close();
                     }
                 }
