@@ -142,6 +142,13 @@ namespace bradato.Tests
 				+ "    <input>file</input>\r\n    <output>xml</output>\r\n    <processdatetime>" + date + "</processdatetime>\r\n</report>\r\n";
 			Assert.Equal(block + block, File.ReadAllText(xmlFile));
 			Assert.Equal(new[] { "report.xml" }, Array.ConvertAll(Directory.GetFiles(other), Path.GetFileName));
+
+			viReportItem odd = Item();
+			odd.SetInputReport("map.xtr", "file", "R&D <1>.edi");
+			job.Send(odd);
+			System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+			xml.LoadXml("<reports>" + File.ReadAllText(xmlFile) + "</reports>");
+			Assert.Equal("R&D <1>.edi", xml.SelectNodes("//sourcename")[2].InnerText);
 		}
 
 		[Fact]

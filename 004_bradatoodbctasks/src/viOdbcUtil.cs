@@ -11,9 +11,17 @@ namespace bradato.odbctasks
 		public static OdbcConnection Connect(string strConnectionString)
 		{
 			// The caller owns the returned open connection and must dispose it. Open throws
-			// OdbcException when the connection cannot be made.
+			// OdbcException when the connection cannot be made, after the connection is disposed.
 			OdbcConnection myConnection = new OdbcConnection(strConnectionString);
-			myConnection.Open();	// Open db connection
+			try
+			{
+				myConnection.Open();	// Open db connection
+			}
+			catch
+			{
+				myConnection.Dispose();
+				throw;
+			}
 
 			return myConnection;
 		}

@@ -14,9 +14,18 @@ namespace bradato.rpttasks
 		/// <param name="strConnectionString">Connection string.</param>
 		public static OdbcConnection Connect(string strConnectionString)
 		{
-			// Returns an already open connection that the caller owns and must dispose.
+			// Returns an already open connection that the caller owns and must dispose; one that
+			// fails to open is disposed here.
 			OdbcConnection OdbcConn = new OdbcConnection(strConnectionString);
-			OdbcConn.Open();
+			try
+			{
+				OdbcConn.Open();
+			}
+			catch
+			{
+				OdbcConn.Dispose();
+				throw;
+			}
 			return OdbcConn;
 		}
 

@@ -44,26 +44,26 @@ namespace bradato.rpttasks
 			try
 			{
 				// Six child elements in fixed order. Values go in through their default string
-				// form, and a null gives an empty element.
+				// form with &, <, >, " and ' escaped, and a null gives an empty element.
 				writer.Write( "<report>\r\n" );
 				writer.Write( string.Format( 
 					"    <mapfile>{0}</mapfile>\r\n",
-					reportItem.MapFile ) );
+					Escape( reportItem.MapFile ) ) );
 				writer.Write( string.Format( 
 					"    <sourcename>{0}</sourcename>\r\n",
-					reportItem.SourceName ) );
+					Escape( reportItem.SourceName ) ) );
 				writer.Write( string.Format( 
 					"    <destname>{0}</destname>\r\n",
-					reportItem.DestName ) );
+					Escape( reportItem.DestName ) ) );
 				writer.Write( string.Format( 
 					"    <input>{0}</input>\r\n",
-					reportItem.Input ) );
+					Escape( reportItem.Input ) ) );
 				writer.Write( string.Format( 
 					"    <output>{0}</output>\r\n",
-					reportItem.Output ) );
+					Escape( reportItem.Output ) ) );
 				writer.Write( string.Format( 
 					"    <processdatetime>{0}</processdatetime>\r\n",
-					reportItem.ProcessDateTime ) );
+					Escape( reportItem.ProcessDateTime ) ) );
 				writer.Write( "</report>\r\n" );
 
 				writer.Close();
@@ -73,6 +73,11 @@ namespace bradato.rpttasks
 				if ( writer != null ) 
 					((IDisposable)writer).Dispose();
 			}
+		}
+
+		private static string Escape( object value )
+		{
+			return value == null ? "" : System.Security.SecurityElement.Escape( value.ToString() );
 		}
 	}
 }
