@@ -107,6 +107,10 @@ namespace bradato.Tests
 					+ "TA1*000000001*240115*1230*A*000~IEA*0*000000001~", ack);
 				ack = Acknowledge(Example(), Edit(Sample, "IEA*1*", "IEA*2*"), new viTA1OutputFormatter(name));
 				Assert.Contains("*000000002*0*T*:~TA1*000000001*240115*1230*R*024~IEA*0*000000002~", ack);
+				// A clean interchange after the rejected one is accepted.
+				ack = Acknowledge(Example(), Edit(Sample, "IEA*1*", "IEA*2*") + Sample, new viTA1OutputFormatter(name));
+				Assert.Contains("TA1*000000001*240115*1230*R*024~IEA*0*000000003~", ack);
+				Assert.EndsWith("TA1*000000001*240115*1230*A*000~IEA*0*000000004~", ack);
 			}
 			finally
 			{

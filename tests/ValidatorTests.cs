@@ -41,7 +41,11 @@ namespace bradato.Tests
 				path.Load(defs, validator.ScriptGlobalVariables);
 				viSegment last = null;
 				foreach (viSegment segm in message)
+				{
+					if (segm.Name == "ISA" && segm.Count > 12)
+						info.InterchangeControlNumber = segm[12];
 					path.Goto(last = segm, info, new viEventSinkEmpty());
+				}
 				path.PostCheck(last, info);
 				if (formatter != null)
 					output.Append(formatter.Header(message, info)).Append(formatter.Trailer(message, info));
@@ -113,8 +117,13 @@ namespace bradato.Tests
 		public void TheExampleDefinitionsSurviveSaveAndValidateTheSample()
 		{
 			string file = Path.Combine(TestJobs.NewTempDir(), "copy.xva");
-			viDefinitionsFile.Save(Example(), file);
+			viDefinitions example = Example();
+			viScriptDef blank = new viScriptDef();
+			blank.Name = "S.C.New";
+			example.Scripts.Add(blank);
+			viDefinitionsFile.Save(example, file);
 			viDefinitions defs = viDefinitionsFile.Load(file);
+			Assert.Equal("S.C.New", defs.FindScript("S.C.New").Name);
 			Assert.Equal("#13#10", defs.Message.Filter);
 			Assert.Equal("BT", ((viElementDef)defs.Message[5][0]).Qualifiers);
 			Assert.Empty(Messages(Validate(defs, Sample)));
@@ -190,6 +199,12 @@ namespace bradato.Tests
 			}, Messages(info));
 			Assert.Equal(new[] { 2, 3, 3, 4, 4 }, info.Cast<viInfoItem>().Select(i => i.Position));
 			Assert.True(info.HasErrors && info.HasWarnings);
+
+			// "##" is a literal '#'; a run of control characters keeps the printable one after it.
+			defs.Message.SubElementSep2 = "##";
+			Assert.Equal('#', defs.Message.InternSubElementSep2);
+			defs.Message.SegmentSep = "#10~";
+			Assert.Equal("#10#~", defs.Message.SegmentSep);
 		}
 
 		[Fact]
@@ -244,6 +259,11 @@ namespace bradato.Tests
 			string[] messages = Messages(Validate(Example(), data));
 			Assert.Equal("N1: Segment is in data but not defined in validation schema", messages[0]);
 			Assert.Equal(8, messages.Count(m => m.EndsWith("not defined in validation schema")));
+
+			viDefinitions example = Example();
+			viIteratorPath again = new viIteratorPath();
+			again.Load(example, new System.Collections.Hashtable());
+			again.Load(example, new System.Collections.Hashtable());
 		}
 
 		[Fact]
@@ -285,6 +305,11 @@ namespace bradato.Tests
 			Assert.Equal("<xml>\r\n<Output><Type>Error</Type><FileName>po.x12</FileName><SegmentName>SE</SegmentName><Data>SE*9*0001</Data>"
 				+ "<Position>10</Position><Message>Segment count is wrong</Message></Output>\r\n</xml>\r\n",
 				xml.Header(null, info) + xml.FormatItem(null, error) + xml.Trailer(null, info));
+
+			error = Validate(Example(), Edit(Sample, "CTT*2", "CTT*2*<&>")).Cast<viInfoItem>().Single();
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.LoadXml(xml.Header(null, info) + xml.FormatItem(null, error) + xml.Trailer(null, info));
+			Assert.Equal("CTT*2*<&>", doc.SelectSingleNode("//Data").InnerText);
 		}
 	}
 }

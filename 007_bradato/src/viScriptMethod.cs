@@ -146,6 +146,11 @@ public class viScriptMethod
 
 		// get the method name
 		m_methodInfo = type.GetMethod(m_method);
+		if (m_methodInfo == null)
+		{
+			m_output = "Unable to find method.";
+			return false;
+		}
 		return true;
 	}
 	/// <summary>

@@ -9,6 +9,7 @@ namespace bradato.validation
 	public class viInfoItem
 	{
 		public const int NoErrorCode = 0;
+		public const int MandatorySegmentMissing = 3;
 		public const int SegmentExceedsMaxUse = 5;
 		public const int SegmentHasElemErrors = 8;
 

@@ -94,10 +94,13 @@ namespace bradato.validation
 			get { return m_interchangeError; }
 		}
 
+		/// <summary>
+		/// Set on each ISA; a new interchange starts without the interchange error of the one before.
+		/// </summary>
 		public string InterchangeControlNumber
 		{
 			get { return m_interchangeControlNumber; }
-			set { m_interchangeControlNumber = value; }
+			set { m_interchangeControlNumber = value; m_interchangeError = false; }
 		}
 
 		public string GroupControlNumber

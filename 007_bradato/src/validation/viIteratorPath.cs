@@ -113,7 +113,7 @@ namespace bradato.validation
 				infoList.AddError("Segment [" + bucket.SegmentName
 								+ "] repeated [" + bucket.CurrentRepeat
 								+ "] allowed minimum [" + bucket.MinRepeat + "]", 
-								bucket.Segment, viInfoItem.SegmentExceedsMaxUse);
+								bucket.Segment, viInfoItem.MandatorySegmentMissing);
 			}
 		}
 	}				
@@ -520,6 +520,7 @@ namespace bradato.validation
 			m_hashPath.Clear();
 			m_xPath.Clear();
 			m_hashMand.Clear();
+			m_hashLoops.Clear();
 			BuildCache(defs.Message);
 			if(defs.Message.DefaultValidation == true)
 			{

@@ -143,12 +143,12 @@ namespace bradato.validation
 
 		/// <summary>
 		/// viScriptMethod.Call always passes two arguments (input and globals), so old
-		/// one-parameter methods are rewritten to take the Hashtable. This throws if m_code1 is
-		/// null.
+		/// one-parameter methods are rewritten to take the Hashtable. A null m_code1 is left as it
+		/// is.
 		/// </summary>
 		private void CheckUpdateCode1()
 		{
-			if (m_code1.IndexOf("(string strParam)") > -1)
+			if (m_code1 != null && m_code1.IndexOf("(string strParam)") > -1)
 				m_code1 = m_code1.Replace("(string strParam)","(string strParam, Hashtable tabGlobal)");
 		}
 	}

@@ -42,11 +42,11 @@ namespace bradato.validation
 				// With UseAssemblyPath false, the file name is used as given, so a relative name
 				// resolves against the current directory.
 				if (m_bUseAssemblyPath) strFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + Path.DirectorySeparatorChar;
-				// Read errors, such as a missing file, are ignored, so each sequence then restarts
-				// at "1".
+				// A missing file is made empty, so each sequence then starts at "1"; a file that
+				// can't be read is not overwritten.
 				ini.Read(strFile + m_strIniFile);
 			}
-			catch (Exception)
+			catch (FileNotFoundException)
 			{
 			}
 			string value = "1";

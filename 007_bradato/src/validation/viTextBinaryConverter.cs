@@ -29,15 +29,17 @@ namespace bradato.validation
                 }
                 else
                 {
-                    // Consumes the whole run of control characters; the break leaves i on the
-                    // printable char, which the outer loop then skips over because it increments
-                    // again.
+                    // Consumes the whole run of control characters; on the printable char after it,
+                    // steps back so the outer loop's increment lands on that char.
                     for (; i < strInput.Length; i++)
                     {
                         result += "#";
                         current = strInput[i];
                         if (!char.IsControl(current))
+                        {
+                            i--;
                             break;
+                        }
                         int code = current;
                         result += code.ToString();
                     }
@@ -65,7 +67,10 @@ namespace bradato.validation
                     i++;
                     current = strInput[i];
                     if (current == '#')
+                    {
                         result += "#";
+                        continue;
+                    }
                     string digits = "";
                     for (; i < strInput.Length; i++)
                     {

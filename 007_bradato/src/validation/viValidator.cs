@@ -126,6 +126,7 @@ namespace bradato.validation
                     reader.Filter(m_defs.Message.InternFilter);
                     // Reads messages until Open returns null or an empty message; a new iterator
                     // path is loaded for each one so state does not leak across messages.
+                    int itemsWritten = 0;
                     while (true)
                     {
                         viIteratorPath path = new viIteratorPath();
@@ -161,10 +162,15 @@ namespace bradato.validation
 
                         StringBuilder output = new StringBuilder();
                         output.Append(m_formatter.Header(message, infoList));
+                        // The list keeps the items of the whole file; only those added since the
+                        // previous message belong to this one.
+                        int index = 0;
                         foreach (viInfoItem item in infoList)
                         {
-                            output.Append(m_formatter.FormatItem(message, item));
+                            if (index++ >= itemsWritten)
+                                output.Append(m_formatter.FormatItem(message, item));
                         }
+                        itemsWritten = index;
                         output.Append(m_formatter.Trailer(message, infoList));
 
                         if (output.Length > 0)
@@ -192,7 +198,7 @@ namespace bradato.validation
                     // The exception is also recorded as an error on an empty segment before it is
                     // rethrown.
                     infoList.AddError(ex.Message, (bradato.parser.viSegment)new bradato.parser.viEDISegment());
-                    throw ex;
+                    throw;
                 }
             }
             finally

@@ -5,7 +5,7 @@ namespace bradato.validation
 {
     /// <summary>
     /// Writes each item as one Output element under an outer xml element, one per line; values are
-    /// appended without escaping.
+    /// escaped.
     /// </summary>
     public class viXMLOutputFormatter : viOutputFormatter
     {
@@ -29,19 +29,19 @@ namespace bradato.validation
             builder.Append((object)infoItem.Type);
             builder.Append("</Type>");
             builder.Append("<FileName>");
-            builder.Append(m_fileName);
+            builder.Append(Escape(m_fileName));
             builder.Append("</FileName>");
             builder.Append("<SegmentName>");
-            builder.Append(infoItem.SegmentName);
+            builder.Append(Escape(infoItem.SegmentName));
             builder.Append("</SegmentName>");
             builder.Append("<Data>");
-            builder.Append(infoItem.Data);
+            builder.Append(Escape(infoItem.Data));
             builder.Append("</Data>");
             builder.Append("<Position>");
             builder.Append(infoItem.Position);
             builder.Append("</Position>");
             builder.Append("<Message>");
-            builder.Append(infoItem.Message);
+            builder.Append(Escape(infoItem.Message));
             builder.Append("</Message>");
             builder.Append("</Output>");
             return builder.ToString() + "\r\n";
@@ -54,10 +54,10 @@ namespace bradato.validation
         {
             StringBuilder builder = new StringBuilder("<Output>");
             builder.Append("<Error>");
-            builder.Append(exp.Message);
+            builder.Append(Escape(exp.Message));
             builder.Append("</Error>");
             builder.Append("<StackTrace>");
-            builder.Append(exp.StackTrace);
+            builder.Append(Escape(exp.StackTrace));
             builder.Append("</StackTrace>");
             builder.Append("</Output>");
             return builder.ToString() + "\r\n";
@@ -66,6 +66,11 @@ namespace bradato.validation
         public override string Trailer(bradato.parser.viMessage msg, viInfoList infoList)
         {
             return "</xml>\r\n";
+        }
+
+        private static string Escape(string value)
+        {
+            return System.Security.SecurityElement.Escape(value);
         }
     }
 }
