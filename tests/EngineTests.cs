@@ -106,6 +106,12 @@ namespace bradato.Tests
 			Assert.Contains("is not a valid value for attribute 'message'", ex.InnerException.InnerException.Message);
 			ex = Assert.Throws<viJobException>(() => viJobFile.Reload("<job><echo message='x' color='red'/></job>", true, false, null));
 			Assert.Contains("Number of unprocessed attributes 1", ex.InnerException.InnerException.Message);
+			// In strict mode a value that the property can't take fails the load too.
+			viJobFile.Reload("<job><exec program='true' timeout='ten'/></job>", false, false, null);
+			ex = Assert.Throws<viJobException>(() => viJobFile.Reload("<job><exec program='true' timeout='ten'/></job>", true, false, null));
+			Assert.Contains("'ten' is not a valid value for attribute 'timeout'", ex.InnerException.InnerException.Message);
+			ex = Assert.Throws<viJobException>(() => viJobFile.Reload("<job><readfiles dir='d' pattern='*' sortorder='Sideways'/></job>", true, false, null));
+			Assert.Contains("'Sideways' is not a valid value for attribute 'sortorder'", ex.InnerException.InnerException.Message);
 		}
 
 		[Fact]
@@ -195,7 +201,9 @@ namespace bradato.Tests
 				+ "<exec program='/bin/sh' parameters='-c \"exit 3\"'><echo message='unchecked'/></exec></job>");
 			Assert.Equal(new[] { "three", "unchecked" }, echo.Lines);
 			Exception ex = Assert.Throws<viJobException>(() => echo.Run("<job><exec program='/bin/sleep' parameters='5' timeout='1'/></job>"));
-			Assert.Contains("did not finish within 1 seconds", ex.InnerException.Message);
+			Assert.Equal("External Program /bin/sleep did not finish within 1 seconds.", ex.Message);
+			// An exit task inside exec ends the job, as it does elsewhere.
+			Assert.Throws<viJobExitException>(() => echo.Run("<job><exec program='/bin/true'><exit/></exec></job>"));
 		}
 
 		[Fact]
@@ -231,14 +239,38 @@ namespace bradato.Tests
 		public void CalendarFiresAtItsDates()
 		{
 			string at = DateTime.Now.AddSeconds(2).ToString("MM/dd/yyyy HH:mm:ss") + "," + DateTime.Now.AddSeconds(4).ToString("MM/dd/yyyy HH:mm:ss");
+			// After its last date the calendar ends; a failure of its nested tasks ends it with that failure.
+			string[] dates = at.Split(',');
+			TestJobs ended = new TestJobs();
+			Exception error = null;
+			Thread direct = new Thread(() =>
+			{
+				ended.Run("<job verbose='false'><calendar schedule='" + dates[0] + "'><echo message='c'/></calendar></job>");
+				try { new TestJobs().Run("<job><calendar schedule='" + dates[1] + "'><fail message='late'/></calendar></job>"); }
+				catch (Exception ex) { error = ex; }
+			});
+			direct.Start();
 			Assert.Equal(2, Fired("<calendar schedule='" + at + "'><echo message='c'/></calendar>", 6));
+			Assert.True(direct.Join(5000));
+			Assert.Equal(new[] { "c" }, ended.Lines);
+			Assert.Equal("late", error.Message);
 		}
 
 		[Fact]
 		public void TimeFiresAtItsTimeOfDay()
 		{
 			string at = DateTime.Now.AddSeconds(53).ToString("HH:mm:ss");
+			// A failure of the nested tasks at the time ends the task with that failure.
+			Exception error = null;
+			Thread failing = new Thread(() =>
+			{
+				try { new TestJobs().Run("<job><time schedule='" + at + "'><fail message='late'/></time></job>"); }
+				catch (Exception ex) { error = ex; }
+			});
+			failing.Start();
 			Assert.Equal(1, Fired("<time schedule='" + at + "'><echo message='t'/></time>", 56));
+			Assert.True(failing.Join(5000));
+			Assert.Equal("late", error.Message);
 		}
 	}
 }

@@ -275,15 +275,17 @@ namespace bradato.xproc
 
 			public void Set(XmlNode attributeNode, viBaseTask parent, PropertyInfo property, string value)
 			{
-				// A value that names no enum member is dropped and the property keeps its previous
-				// value.
 				try
 				{
 					object enumValue = Enum.Parse(property.PropertyType, value);
 					property.SetValue(parent, enumValue, BindingFlags.Public | BindingFlags.Instance, null, null, CultureInfo.InvariantCulture);
 				}
-				catch (ArgumentException)
+				catch (ArgumentException ex)
 				{
+					// In strict mode a value the property can't take fails the load, as a
+					// validator's refusal does; otherwise the property keeps its previous value.
+					if (parent.Job.Strict)
+						throw new viJobException(string.Format("'{0}' is not a valid value for attribute '{1}' of <{2} ... />.", value, attributeNode.Name, parent.ElementName), ex);
 				}
 			}
 		}
@@ -302,8 +304,12 @@ namespace bradato.xproc
 					object propertyValue = Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture);
 					property.SetValue(parent, propertyValue, BindingFlags.Public | BindingFlags.Instance, null, null, CultureInfo.InvariantCulture);
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					// In strict mode a value the property can't take fails the load, as a
+					// validator's refusal does; otherwise the property keeps its previous value.
+					if (parent.Job.Strict)
+						throw new viJobException(string.Format("'{0}' is not a valid value for attribute '{1}' of <{2} ... />.", value, attributeNode.Name, parent.ElementName), ex);
 				}
 			}
 		}
@@ -335,6 +341,15 @@ namespace bradato.xproc
 		[NonSerialized]
 		private List<viTask> _tasks = new List<viTask>();
 		#endregion
+
+		/// <summary>
+		/// The nested tasks are not serialized; a deserialized task starts with none.
+		/// </summary>
+		[System.Runtime.Serialization.OnDeserialized]
+		private void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+		{
+			_tasks = new List<viTask>();
+		}
 
 		#region public methods
 		public viBaseTask()

@@ -187,6 +187,8 @@ namespace bradato.xproc.tasks
 		private Timer _timer = null;
 		// The date the timer is armed for; a timer may wake just before it, so it counts as done.
 		private DateTime _armedDate = DateTime.MinValue;
+		// A failure of the nested tasks on the timer thread, thrown again by ExecuteTask.
+		private Exception _error = null;
 
 		public viCalendarTask ()
 		{
@@ -221,9 +223,17 @@ namespace bradato.xproc.tasks
 			lock (this)
 			{
 				// The nested tasks run before the next firing is chosen, under the same lock that
-				// ExecuteTask waits on.
-				base.ExecuteTask ();
-				Reschedule ();
+				// ExecuteTask waits on. A failure ends the schedule.
+				try
+				{
+					base.ExecuteTask ();
+					Reschedule ();
+				}
+				catch (Exception ex)
+				{
+					_error = ex;
+					_timer = null;
+				}
 				Monitor.Pulse (this);
 			}
 		}
@@ -266,6 +276,9 @@ namespace bradato.xproc.tasks
 				TimeSpan _period = new TimeSpan (0, 0, 0, 0, -1);
 				_timer = new Timer (_timerCallback, null, _time, _period);
 			}
+			else
+				// No date left: ExecuteTask ends.
+				_timer = null;
 
 		}
 
@@ -275,13 +288,20 @@ namespace bradato.xproc.tasks
 		public override void ExecuteTask()
 		{
 			// Arms the first timer, then blocks while a timer exists. Each Fire call pulses this
-			// monitor after running.
+			// monitor after running; a failure of the nested tasks is thrown here, on the job's
+			// thread.
 			Reschedule ();
 			lock (this)
 			{
 				while (_timer != null)
 				{
 					Monitor.Wait (this);
+				}
+				if (_error != null)
+				{
+					Exception error = _error;
+					_error = null;
+					System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (error).Throw ();
 				}
 			}
 		}
@@ -539,9 +559,23 @@ namespace bradato.xproc.tasks
 					base.ExecuteTask ();
 				}
 			}
+			catch (viJobExitException)
+			{
+				// A nested exit task ends the job, as it does elsewhere.
+				throw;
+			}
+			catch (viJobException)
+			{
+				// The time-out and the failures of nested tasks keep their own message.
+				throw;
+			}
 			catch (System.Exception ex)
 			{
 				throw new viJobException (string.Format ("'{0}' failed to start.", childProcess.StartInfo.FileName), ex);
+			}
+			finally
+			{
+				childProcess.Dispose ();
 			}
 		}
 	}
@@ -1008,6 +1042,8 @@ namespace bradato.xproc.tasks
 
 		private List<DateTime> _arrDateTimes = new List<DateTime> ();
 		private Timer _timer = null;
+		// A failure of the nested tasks on the timer thread, thrown again by ExecuteTask.
+		private Exception _error = null;
 
 
 		public viTimeTask ()
@@ -1035,10 +1071,19 @@ namespace bradato.xproc.tasks
 			
 			lock (this)
 			{
-				// The next timer is armed before the body runs, so the following occurrence stays
-				// scheduled even if the nested tasks throw.
+				// The next timer is armed before the body runs; a failure of the nested tasks
+				// stops it and ends the schedule.
 				Reschedule ();
-				base.ExecuteTask ();
+				try
+				{
+					base.ExecuteTask ();
+				}
+				catch (Exception ex)
+				{
+					_error = ex;
+					_timer.Dispose ();
+					_timer = null;
+				}
 				Monitor.Pulse (this);
 			}
 		}
@@ -1098,13 +1143,20 @@ namespace bradato.xproc.tasks
 		public override void ExecuteTask()
 		{
 			// Arms the first timer, then blocks this thread while a timer exists. Fire does the
-			// work on a timer thread and pulses this monitor.
+			// work on a timer thread and pulses this monitor; a failure of the nested tasks is
+			// thrown here, on the job's thread.
 			Reschedule ();
 			lock (this)
 			{
 				while (_timer != null)
 				{
 					Monitor.Wait (this);
+				}
+				if (_error != null)
+				{
+					Exception error = _error;
+					_error = null;
+					System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (error).Throw ();
 				}
 			}
 
