@@ -140,7 +140,8 @@ namespace bradato.Tests
 			Assert.Equal(6, Directory.GetFiles(dir).Length);
 
 			File.Delete(Path.Combine(dir, "b.edi"));
-			new TestJobs().Run(string.Format(job, "false"));
+			// The folder may end in '/'.
+			new TestJobs().Run(string.Format(job, "false").Replace("dir='" + dir + "'", "dir='" + dir + "/'"));
 			Assert.Equal("ST*1\nA\n", File.ReadAllText(Path.Combine(dir, "out1_1.txt")));
 			Assert.Equal("ST*2\nB\n", File.ReadAllText(Path.Combine(dir, "out1_2.txt")));
 		}

@@ -134,12 +134,12 @@ namespace bradato.trtasks.tasks
 		}
 
 		/// <summary>
-		/// Cuts at the last backslash into folder and search pattern, so "C:\data\*.edi" searches
-		/// "C:\data" for "*.edi".
+		/// Cuts at the last backslash or slash into folder and search pattern, so "C:\data\*.edi"
+		/// searches "C:\data" for "*.edi".
 		/// </summary>
 		static string[] GetFiles(string dataPath)
 		{
-			int index = dataPath.LastIndexOf(@"\");
+			int index = Math.Max(dataPath.LastIndexOf(@"\"), dataPath.LastIndexOf("/"));
 			string dir = dataPath.Substring(0, index);
 			string file = dataPath.Substring(index + 1);
 			return Directory.GetFiles(dir,file);
