@@ -20,8 +20,10 @@ namespace bradato.xproccmd
         /// <param name="obj">the object to output</param>
         static internal void Write(TraceLevel level, object obj)
         {
-            // Writes without a line break, with the namespace as the trace category.
-            System.Diagnostics.Trace.Write(obj, namespaceName);
+            // Writes without a line break, with the namespace as the trace category, when the
+            // switch is set to the level or above (it is off unless the program's config sets it).
+            if (assemblySwitch.Level >= level)
+                System.Diagnostics.Trace.Write(obj, namespaceName);
         }
 
 
@@ -33,7 +35,8 @@ namespace bradato.xproccmd
         static internal void Write(TraceLevel level, string str)
         {
             // The namespace is appended to the end of the text rather than passed as a category.
-            System.Diagnostics.Trace.WriteLine(str + " " + namespaceName);
+            if (assemblySwitch.Level >= level)
+                System.Diagnostics.Trace.WriteLine(str + " " + namespaceName);
         }
 
         static internal void WriteEnter(string str)
