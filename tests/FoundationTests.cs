@@ -18,8 +18,8 @@ using Xunit;
 namespace bradato.Tests
 {
 	/// <summary>
-	/// Foundation library (001). One collection: the config path, the console and the WinForms
-	/// thread are shared by the whole process. WinForms needs DISPLAY (.ci/run starts Xvfb).
+	/// Foundation library (bradato.foundation). One collection: the config path, the console and
+	/// the WinForms thread are shared by the whole process. WinForms needs DISPLAY (.ci/run starts Xvfb).
 	/// </summary>
 	[Collection("foundation")]
 	public class FoundationTests
