@@ -161,7 +161,7 @@ namespace bradato.Tests
 		public void FileWatchRunsNestedTasksAfterAChangeInDir()
 		{
 			// Mono's inotify watcher raises events but never ends WaitForChanged; its managed one does
-			// (README, 003).
+			// (README, I/O tasks).
 			Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "1");
 			string dir = TestJobs.NewTempDir();
 			TestJobs echo = new TestJobs();
