@@ -9,7 +9,7 @@ using Xunit;
 namespace bradato.Tests
 {
 	/// <summary>
-	/// ODBC tasks (004) and report tasks (005). The database is reached through the ODBC connection
+	/// ODBC tasks and report tasks. The database is reached through the ODBC connection
 	/// string in BRADATO_ODBC (.ci/run starts PostgreSQL and sets it; see README).
 	/// </summary>
 	public class OdbcReportTests
