@@ -1,7 +1,5 @@
 using System;
-
-using viTraceLevel = System.Diagnostics.TraceLevel;
-using viTraceSwitch = System.Diagnostics.TraceSwitch;
+using System.Diagnostics;
 
 
 namespace bradato.iotasks
@@ -9,9 +7,9 @@ namespace bradato.iotasks
   internal class viTrace
   {
     static private readonly string namespaceName = "bradato.iotasks";
-    static private viTraceSwitch assemblySwitch = new viTraceSwitch(namespaceName, "bradato.iotasks");
+    static private TraceSwitch assemblySwitch = new TraceSwitch(namespaceName, "bradato.iotasks");
 
-    internal static void Write(viTraceLevel level, object obj)
+    internal static void Write(TraceLevel level, object obj)
     {
     }
 
@@ -23,7 +21,7 @@ namespace bradato.iotasks
     {
       return string.Format("{0}, {1}", DateTime.Now, str);
     }
-    internal static void Write(viTraceLevel level, string str)
+    internal static void Write(TraceLevel level, string str)
     {
     }
     internal static void WriteEnter(string str)
