@@ -22,9 +22,9 @@ namespace bradato.iotasks
 				// Waits until the file has not been written for 4 seconds, at most 29 times.
 				for (int i = 1; i < 30; i++)
 				{
-					DateTime dt1 = File.GetLastWriteTime(fileName);
+					DateTime lastWrite = File.GetLastWriteTime(fileName);
 					System.Threading.Thread.Sleep(4000);
-					if (dt1 == File.GetLastWriteTime(fileName)) break;
+					if (lastWrite == File.GetLastWriteTime(fileName)) break;
 				}
 			}
 			_stream = File.Open(fileName, FileMode.Open, FileAccess.Read);

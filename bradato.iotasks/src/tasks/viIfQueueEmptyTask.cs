@@ -42,15 +42,15 @@ namespace bradato.iotasks.tasks {
             // not count as empty here.
             if (queue.Count > 0) {
                 // check each message and if contains any data then terminate
-                bool keepOn = false;
+                bool hasBuffers = false;
                 foreach (viIOMessage message in queue) {
                     foreach (viBuffer buffer in message) {
                         // Set for any buffer found; the loops still finish, but the result only
                         // depends on whether one exists.
-                        keepOn = true;
+                        hasBuffers = true;
                     }
                 }
-                if (!keepOn) {
+                if (!hasBuffers) {
                     base.ExecuteTask();
                 }
             }
