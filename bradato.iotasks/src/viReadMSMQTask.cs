@@ -80,8 +80,7 @@ namespace bradato.iotasks
                         Message mess = mq.Receive(ts);
                         // Every buffer is named "msmq" and holds the text form of the received
                         // message's body.
-                        viByteBuffer messageBuffer = new viByteBuffer(new StringBuilder(mess.Body.ToString()), "msmq");
-                        mpm.Add(messageBuffer);
+                        mpm.Add(new viByteBuffer(new StringBuilder(mess.Body.ToString()), "msmq"));
                         readSomething = true;
                     }
                 }

@@ -48,7 +48,7 @@ namespace bradato.iotasks.tasks
         {
             // Called for its effect of making the queue exist on the job; the returned queue is
             // not kept.
-            viMessageQueue queue = viQueueUtils.GetQueue(this.Job, _queueName);
+            viQueueUtils.GetQueue(this.Job, _queueName);
         }
     }
 }

@@ -108,8 +108,7 @@ namespace bradato.iotasks.tasks
 					// queued messages.
 					foreach (viBuffer buff in splitted)
 					{
-						viMultipartMessage newMessage = new viMultipartMessage(buff);
-						results.Add(newMessage);
+						results.Add(new viMultipartMessage(buff));
 					}
 				}
 			}
