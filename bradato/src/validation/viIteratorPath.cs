@@ -325,7 +325,7 @@ namespace bradato.validation
 			{
 				if(idx < objElem.Count)
 				{
-					objDef = (viObjectDef)objElem[idx];
+					objDef = objElem[idx];
 					objSubElemDef = (viSubElementDef)objDef;
 					CheckScript(objSubElemDef, subElem, infoList, segm);
 					CheckLength(objSubElemDef, subElem, infoList, segm);
@@ -559,7 +559,7 @@ namespace bradato.validation
 				object[] arrItems = m_stcPath.ToArray();
 				for(int arrIdx=arrItems.Length - 1 ; arrIdx > -1 ; arrIdx--)
 				{
-					arrPath.Add((viPathItem)arrItems[arrIdx]);
+					arrPath.Add(arrItems[arrIdx]);
 				}
 				arrPath.Add(new viPathItem(objSegm, false));
 				PathCleanup(arrPath);

@@ -66,7 +66,7 @@ namespace bradato.validation
 			get {return viTextBinaryConverter.ToChar(m_segmentSep);}
 			set 
 			{
-				m_segmentSep = viTextBinaryConverter.ToCodes((string)value);
+				m_segmentSep = viTextBinaryConverter.ToCodes(value);
 			}
 		}
 
@@ -93,7 +93,7 @@ namespace bradato.validation
 		public string ElementSep
 		{
 			get {return viTextBinaryConverter.ToChar(m_elementSep);}
-			set {m_elementSep = viTextBinaryConverter.ToCodes((string)value);}
+			set {m_elementSep = viTextBinaryConverter.ToCodes(value);}
 		}
 		/// <summary>
 		/// Same rule as InternSegmentSep: the first stored character, or a space when empty.
@@ -115,7 +115,7 @@ namespace bradato.validation
 		public string SubElementSep
 		{
 			get {return viTextBinaryConverter.ToChar(m_subelementSep);}
-			set {m_subelementSep = viTextBinaryConverter.ToCodes((string)value);}
+			set {m_subelementSep = viTextBinaryConverter.ToCodes(value);}
 		}
 		/// <summary>
 		/// First stored character, or a space when empty.
@@ -138,7 +138,7 @@ namespace bradato.validation
 		public string SubElementSep2
 		{
 			get {return viTextBinaryConverter.ToChar(m_subelementSep2);}
-			set {m_subelementSep2 = viTextBinaryConverter.ToCodes((string)value);}
+			set {m_subelementSep2 = viTextBinaryConverter.ToCodes(value);}
 		}
 		/// <summary>
 		/// First stored character, or a space when empty.
@@ -162,7 +162,7 @@ namespace bradato.validation
 			get {return viTextBinaryConverter.ToChar(m_escapeChar);}
 			set 
 			{
-				m_escapeChar = viTextBinaryConverter.ToCodes((string)value);
+				m_escapeChar = viTextBinaryConverter.ToCodes(value);
 			}
 		}
 		/// <summary>
@@ -224,7 +224,7 @@ namespace bradato.validation
 			// Text such as "#13#10" is stored through ToCodes; InternFilter exposes the stored
 			// form used when filtering.
 			get { return viTextBinaryConverter.ToChar(m_filter);}
-			set {m_filter = viTextBinaryConverter.ToCodes((string)value);}
+			set {m_filter = viTextBinaryConverter.ToCodes(value);}
 		}
 		[Browsable(false)]
 		public string InternFilter

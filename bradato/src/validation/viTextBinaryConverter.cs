@@ -16,7 +16,7 @@ namespace bradato.validation
         /// </summary>
         internal static string ToChar(string strInput)
         {
-            if ((object)strInput == null)
+            if (strInput == null)
                 return null;
 
             string result = "";
@@ -54,7 +54,7 @@ namespace bradato.validation
         /// </summary>
         internal static string ToCodes(string strInput)
         {
-            if ((object)strInput == null)
+            if (strInput == null)
                 return null;
 
             string result = "";

@@ -65,7 +65,7 @@ namespace bradato.validation
         public void Run(viInfoList infoList, viInputParams inputParams, viEventSink eventSink)
         {
             string input = inputParams["Input"];
-            if ((object)input == null || input.Length == 0)
+            if (input == null || input.Length == 0)
                 throw viExceptionCtor.Create(viExceptionType.MalformedDataPath, "Input is not provided");
 
             string[] files = bradato.parser.viReader.GetFiles(input);
@@ -176,7 +176,7 @@ namespace bradato.validation
                         if (output.Length > 0)
                         {
                             string outputPath = inputParams["Output"];
-                            if ((object)outputPath != null && outputPath.Length > 0)
+                            if (outputPath != null && outputPath.Length > 0)
                             {
                                 string fileName = MacroSubstitute(outputPath);
                                 // The second argument chooses append or overwrite; with appending
@@ -197,7 +197,7 @@ namespace bradato.validation
                     Console.Error.WriteLine("Stack Trace: \r\n" + ex.StackTrace + "\r\n");
                     // The exception is also recorded as an error on an empty segment before it is
                     // rethrown.
-                    infoList.AddError(ex.Message, (bradato.parser.viSegment)new bradato.parser.viEDISegment());
+                    infoList.AddError(ex.Message, new bradato.parser.viEDISegment());
                     throw;
                 }
             }
@@ -239,7 +239,7 @@ namespace bradato.validation
                 if (!detector.Detect(reader, message))
                 {
                     Console.Error.WriteLine("Unable to detect separators. Set AutoDetect=false to disable detection.");
-                    infoList.AddError("Unable to detect separators. Set AutoDetect=false to disable detection.", (bradato.parser.viSegment)new bradato.parser.viEDISegment());
+                    infoList.AddError("Unable to detect separators. Set AutoDetect=false to disable detection.", new bradato.parser.viEDISegment());
                     return null;
                 }
             }
@@ -252,10 +252,10 @@ namespace bradato.validation
                 message.EscapeCharacter = m_defs.Message.InternEscapeChar;
             }
 
-            bradato.parser.viParserErrorList errors = m_parser.Read(reader, (bradato.parser.viMessage)message);
+            bradato.parser.viParserErrorList errors = m_parser.Read(reader, message);
             foreach (bradato.parser.viParserError error in errors)
             {
-                infoList.AddError(error.ToString(), (bradato.parser.viSegment)new bradato.parser.viEDISegment());
+                infoList.AddError(error.ToString(), new bradato.parser.viEDISegment());
                 Console.Error.WriteLine("Error: " + error.ToString());
             }
             return message;

@@ -26,7 +26,7 @@ namespace bradato.validation
             // The file name given at construction is repeated in every item.
             StringBuilder builder = new StringBuilder("<Output>");
             builder.Append("<Type>");
-            builder.Append((object)infoItem.Type);
+            builder.Append(infoItem.Type);
             builder.Append("</Type>");
             builder.Append("<FileName>");
             builder.Append(Escape(m_fileName));
