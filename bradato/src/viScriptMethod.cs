@@ -166,9 +166,7 @@ public class viScriptMethod
 			method_params[0] = inputData;
 			method_params[1] = tabGlobals;
 			// invoke the method
-			object retVal = m_methodInfo.Invoke(m_objectInstance, method_params);
-
-			return retVal;
+			return m_methodInfo.Invoke(m_objectInstance, method_params);
 		}
 		catch(Exception err)
 		{

@@ -210,8 +210,7 @@ namespace bradato.validation
 
 		public bool GetISADefault(int i)
 		{
-			bool val = m_arrISADefaults[i];
-			return val;
+			return m_arrISADefaults[i];
 		}
 
 		public string GetGSValue(int i)
@@ -221,8 +220,7 @@ namespace bradato.validation
 
 		public bool GetGSDefault(int i)
 		{
-			bool val = m_arrGSDefaults[i];
-			return val;
+			return m_arrGSDefaults[i];
 		}
 
 		public void SetISAValue(int i, string str)

@@ -195,9 +195,7 @@ namespace bradato.validation
 		public void CheckMandatory(int index, viObjectDef objParent, viInfoList infoList, viSegment segm)
 		{
 			viBaseElementDef objBaseDef;
-			int nFrom;
-			nFrom = index;
-			for(int i = nFrom ; i < objParent.Count ; i++)
+			for(int i = index ; i < objParent.Count ; i++)
 			{
 				viObjectDef objMandatory = (viObjectDef)objParent[i];
 				if(objMandatory is viBaseElementDef)

@@ -34,7 +34,6 @@ namespace bradato.validation
 			string segmSep = msg.SegmentSep.ToString();
 			string elemSep = msg.ElementSep.ToString();
 			
-			viSequence seq = new viSequence();
 			string ics = "";
 			
 			StringBuilder sb = new StringBuilder();

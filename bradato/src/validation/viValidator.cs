@@ -81,8 +81,7 @@ namespace bradato.validation
 
         public bradato.parser.viReader CreateReader(string fileNameOnly)
         {
-            bradato.parser.viEDIReader reader = new bradato.parser.viEDIReader(fileNameOnly, m_defs.Message.Encoding);
-            return reader;
+            return new bradato.parser.viEDIReader(fileNameOnly, m_defs.Message.Encoding);
         }
 
         /// <summary>
