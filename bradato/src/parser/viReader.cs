@@ -73,10 +73,10 @@ namespace bradato.parser
             if (encoding == viEncoding.European_8bit)
             {
                 int iBytesToRead = (int)m_frReadToEnd.Length;
-                byte[] arTmp = new byte[iBytesToRead];
-                m_frReadToEnd.Read( arTmp, 0, iBytesToRead );
+                byte[] arBytes = new byte[iBytesToRead];
+                m_frReadToEnd.Read( arBytes, 0, iBytesToRead );
                 
-                return Convert( arTmp );
+                return Convert( arBytes );
             }
             else
                 return m_srReadToEnd.ReadToEnd();

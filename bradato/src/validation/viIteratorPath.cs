@@ -405,8 +405,8 @@ namespace bradato.validation
 				{
 					if(tag.IndexOf("|", idx) > -1)
 					{
-						int fmt = tag.IndexOf("|", idx);
-						tag = tag.Substring(0, fmt);
+						int qualIdx = tag.IndexOf("|", idx);
+						tag = tag.Substring(0, qualIdx);
 					}
 				}
 			}
@@ -418,14 +418,14 @@ namespace bradato.validation
 			int					i;
 			string				strTag;
 			string				strQualTag;
-			string				strTemp;
+			string				strCandidate;
 			viSegmentDef		objRetVal;
 
 			//first step, try to find match without step back
 			for(i=0 ; i < arrCandidates.Count ; i++)
 			{
 				strTag = (string)arrCandidates[i];
-				strTemp = strTag;
+				strCandidate = strTag;
 				//drop qualifier specification
 				strTag = DropQualifiers(strTag);
 
@@ -436,10 +436,10 @@ namespace bradato.validation
 				
 				if(strTag == strQualTag)
 				{
-					objRetVal = CheckQualifiers(segm, strTemp, infoList, eventSink);
+					objRetVal = CheckQualifiers(segm, strCandidate, infoList, eventSink);
 					if(objRetVal != null)
 					{
-						m_currentTag = strTemp;//set new current tag
+						m_currentTag = strCandidate;//set new current tag
 						return objRetVal;
 					}
 				}
@@ -452,7 +452,7 @@ namespace bradato.validation
 				for(i=0 ; i < arrCandidates.Count ; i++)
 				{
 					strTag = (string)arrCandidates[i];
-					strTemp = strTag;
+					strCandidate = strTag;
 					//drop qualifier specification
 					strTag = DropQualifiers(strTag);
 
@@ -462,10 +462,10 @@ namespace bradato.validation
 						strQualTag = strStepBackCurrent + "/" + segm.Name;
 					if(strTag == strQualTag)
 					{
-						objRetVal = CheckQualifiers(segm, strTemp, infoList, eventSink);
+						objRetVal = CheckQualifiers(segm, strCandidate, infoList, eventSink);
 						if(objRetVal != null)
 						{
-							m_currentTag = strTemp;//set new current tag
+							m_currentTag = strCandidate;//set new current tag
 							return objRetVal;
 						}
 					}
@@ -543,11 +543,11 @@ namespace bradato.validation
 			int nMandatoryCount = 0;
 			for(int i=0 ; i < mapLoop.Count ; i++)
 			{
-				viObjectDef sampleObj = mapLoop[i];
-				if(sampleObj is viSegmentDef == false)
+				viObjectDef childObj = mapLoop[i];
+				if(childObj is viSegmentDef == false)
 					continue;// definition must contain segments only
 					
-				objSegm = (viSegmentDef)sampleObj;
+				objSegm = (viSegmentDef)childObj;
 				if(m_hashLoops.ContainsKey(mapLoop))
 				{
 					ArrayList arrSegmList = (ArrayList)m_hashLoops[mapLoop];
@@ -571,7 +571,7 @@ namespace bradato.validation
 				}
 
 				//descend in the tree with recursion
-				BuildCache(sampleObj);
+				BuildCache(childObj);
 			}
 			for(int i=0 ; i < nMandatoryCount ; i++)
 				m_stcPath.Pop();//remove mandatory items

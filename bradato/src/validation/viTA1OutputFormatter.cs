@@ -78,17 +78,17 @@ namespace bradato.validation
 					
 					// interchange ack code
 					bool ack = true;
-					string ike = "000"; 
+					string noteCode = "000"; 
 			
 					// An interchange error turns the acknowledgement into R with note 024;
 					// otherwise it is A with 000.
 					if (infoList.InterchangeError)
-						{ike = "024"; ack = false;}
+						{noteCode = "024"; ack = false;}
 					
 					if (ack)
 						sb.Append(elemSep + "A" + elemSep + "000");
 					else
-						sb.Append(elemSep + "R" + elemSep + ike);  
+						sb.Append(elemSep + "R" + elemSep + noteCode);  
 					
 					sb.Append(segmSep);
 				}
