@@ -10,7 +10,7 @@ using static bradato.Tests.ValidatorTests;
 
 namespace bradato.Tests
 {
-	public class ValidatorPart2Tests
+	public class ValidatorAcknowledgementEdifactAndScriptTests
 	{
 		/// <summary>Runs Validate with the formatter; dates and times of the acknowledgement read D and T.</summary>
 		static string Acknowledge(viDefinitions defs, string data, viOutputFormatter formatter)
