@@ -71,7 +71,7 @@ namespace bradato.rpttasks
 			finally
 			{
 				if ( writer != null ) 
-					((IDisposable)writer).Dispose();
+					writer.Dispose();
 			}
 		}
 
