@@ -74,7 +74,7 @@ namespace bradato.rpttasks
 						// Values must follow the order of the ? marks. A null is sent as
 						// DBNull.Value so the column receives SQL NULL.
 						for ( int i = 0; i < values.Length; i++ )
-							OdbcQryCmd.Parameters.AddWithValue( "@p" + i, values[i] ?? (object)DBNull.Value );
+							OdbcQryCmd.Parameters.AddWithValue( "@p" + i, values[i] ?? DBNull.Value );
 					}
 					OdbcQryCmd.ExecuteNonQuery();				
 					OdbcConn.Close();
