@@ -137,18 +137,18 @@ namespace bradato.trtasks.tasks
 			// The first token is always skipped. Tokens without '=', or starting with '=', are
 			// ignored, and so are "ID:" tokens in any case. Only the first '=' splits, so "x A=1
 			// id:7 B=c=d" gives A=1 and B=c=d.
-			string[] arr = _parameters.Split(' ');
-			for (int n = 1; n < arr.Length; n++)
+			string[] tokens = _parameters.Split(' ');
+			for (int n = 1; n < tokens.Length; n++)
 			{
-				string str = arr[n];
+				string token = tokens[n];
 
-				if (str.ToUpper().StartsWith("ID:")) continue;
+				if (token.ToUpper().StartsWith("ID:")) continue;
 
-				int i = str.IndexOf('=');
+				int i = token.IndexOf('=');
 				if (i > 0)
 				{
-					string param = str.Substring(0, i);
-					string val = str.Substring(i + 1);
+					string param = token.Substring(0, i);
+					string val = token.Substring(i + 1);
 					parms.Add(param, val);
 				}
 			}
@@ -172,7 +172,7 @@ namespace bradato.trtasks.tasks
 				{
 					axTranslatorJob tj = new axTranslatorJob();
 					axCommandLineParser clp = new axCommandLineParser();
-					clp.SetMapProperties(aMap, arr);
+					clp.SetMapProperties(aMap, tokens);
 					axIDFTable idfTable = tj.RunInput(parms, aMap);
 					tj.RunOutput(parms, aMap, idfTable);
 					if (Job.verbose)
@@ -229,7 +229,7 @@ namespace bradato.trtasks.tasks
 							// for each file.
 							axTranslatorJob tj = new axTranslatorJob();
 							axCommandLineParser clp = new axCommandLineParser();
-							clp.SetMapProperties(aMap, arr);
+							clp.SetMapProperties(aMap, tokens);
 							axIDFTable idfTable = tj.RunInput(parms, aMap);
 							tj.RunOutput(parms, aMap, idfTable);
 							if (Job.verbose)

@@ -21,12 +21,12 @@ namespace axTrans.Core
 		{
 			for (int n = 1; n < tokens.Length; n++)
 			{
-				string str = tokens[n];
-				if (str.ToUpper().StartsWith("ID:")) continue;
+				string token = tokens[n];
+				if (token.ToUpper().StartsWith("ID:")) continue;
 
-				int i = str.IndexOf('=');
+				int i = token.IndexOf('=');
 				if (i > 0)
-					map.Properties[str.Substring(0, i)] = str.Substring(i + 1);
+					map.Properties[token.Substring(0, i)] = token.Substring(i + 1);
 			}
 		}
 	}
