@@ -364,7 +364,7 @@ namespace bradato.xproc
 
 		public System.Collections.IEnumerator GetEnumerator() 
 		{
-			return (System.Collections.IEnumerator) _tasks.GetEnumerator();
+			return _tasks.GetEnumerator();
 		}
 
 		[Browsable(false)]

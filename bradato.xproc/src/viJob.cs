@@ -20,7 +20,7 @@ namespace bradato.xproc
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
-			return ( (IEnumerator) this._tasks.GetEnumerator() );
+			return this._tasks.GetEnumerator();
 		}
 
 		/// <summary>
@@ -29,7 +29,7 @@ namespace bradato.xproc
 		/// </summary>
 		public IEnumerator GetActiveEnumerator()
 		{
-			return ( (IEnumerator) this._activeTasks.GetEnumerator() );
+			return this._activeTasks.GetEnumerator();
 		}
 
 		private const string _ccRootXml = "job";
@@ -133,7 +133,7 @@ namespace bradato.xproc
 		/// </summary>
 		public void ToXml( System.Xml.XmlDocument xDoc, System.Xml.XmlNode parentNode, int indent )
 		{
-			XmlNode xNode = (XmlNode) xDoc.CreateElement( _ccRootXml );
+			XmlNode xNode = xDoc.CreateElement( _ccRootXml );
 
 			XmlAttribute xAttrName = xDoc.CreateAttribute( _ccJobNameAttribute );
 			xAttrName.Value = this._jobName;
@@ -163,7 +163,7 @@ namespace bradato.xproc
 
 			// Ends the element with a significant line break before the closing job tag.
 			XmlSignificantWhitespace WhiteSpace = xDoc.CreateSignificantWhitespace( "\r\n" );
-			xNode.AppendChild( (XmlNode) ( WhiteSpace ) );
+			xNode.AppendChild( WhiteSpace );
 
 			xDoc.AppendChild( xNode );
 		}

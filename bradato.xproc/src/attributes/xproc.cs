@@ -777,7 +777,7 @@ namespace bradato.xproc.tasks
 			finally 
 			{
 				if (sw != null)
-					((IDisposable)sw).Dispose();
+					sw.Dispose();
 			}
 		}
 	}
