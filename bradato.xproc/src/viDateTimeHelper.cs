@@ -58,8 +58,7 @@ namespace bradato.xproc
 
 		private static string GetDate(bool fullYear)
 		{
-			DateTime tm = DateTime.Now;
-			return FormatDate(tm, fullYear);
+			return FormatDate(DateTime.Now, fullYear);
 		}
 
 		private static string FormatDate(DateTime tm, bool fullYear)

@@ -416,9 +416,7 @@ namespace bradato.xproc
 
 		public IEnumerator GetTaskBuilderEnumerator()
 		{
-			viTaskBuilderCollection builders = this._typeFactory.TaskBuilders;
-
-			return builders.GetEnumerator();
+			return this._typeFactory.TaskBuilders.GetEnumerator();
 		}
 
 		/// <summary>
