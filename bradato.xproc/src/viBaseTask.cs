@@ -588,9 +588,9 @@ namespace bradato.xproc
 			// The node is stored before configuring, so it stays set even if configuration throws.
 			_xmlNode = baseTaskNode;
 
-			viAttributeConfigurator viAttributeConfigurator = new viAttributeConfigurator(this, baseTaskNode, strict);
+			viAttributeConfigurator attributeConfigurator = new viAttributeConfigurator(this, baseTaskNode, strict);
 
-			viAttributeConfigurator.Initialize();
+			attributeConfigurator.Initialize();
 
 		}
 		#endregion
