@@ -68,7 +68,7 @@ namespace bradato.foundation.plugin
     {
       string strKey = assy.FullName + ":" + fullName;
       if(m_objTable.ContainsKey(strKey))
-        return (object) m_objTable[strKey];
+        return m_objTable[strKey];
 
       // A null instance is still cached, so a failed creation keeps returning null.
       object obj = assy.CreateInstance(fullName);
