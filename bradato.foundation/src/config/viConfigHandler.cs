@@ -159,9 +159,8 @@ namespace bradato.foundation.config
     /// </summary>
     public static Int32 ReadInt(String key, Int32 defaultValue)
     {
-      String temp = ReadString(key, defaultValue.ToString());
       // A stored value that is not a number throws here, since ReadString returns it unchanged.
-      return Int32.Parse(temp);
+      return Int32.Parse(ReadString(key, defaultValue.ToString()));
     }
 
     /// <summary>
@@ -170,9 +169,8 @@ namespace bradato.foundation.config
     /// </summary>
     public static bool ReadBool(String key, bool defaultValue)
     {
-      String temp = ReadString(key, defaultValue.ToString());
       // Expects "True" or "False" as written by WriteBool; other text throws.
-      return bool.Parse(temp);
+      return bool.Parse(ReadString(key, defaultValue.ToString()));
     }
   }
 }

@@ -71,8 +71,7 @@ namespace bradato.foundation.config
 
 			foreach(DictionaryEntry de in this)
 			{
-				string s = de.Key + "=" + de.Value;
-				sw.WriteLine(s);
+				sw.WriteLine(de.Key + "=" + de.Value);
 			}
 
 			sw.Close();

@@ -68,12 +68,10 @@ namespace bradato.foundation.plugin
               if(memberInfo.MemberType == System.Reflection.MemberTypes.Method)
               {
                 System.Reflection.MethodInfo methodInfo = (System.Reflection.MethodInfo) memberInfo;
-                int nCnt = methodInfo.GetParameters().Length;
 
                 // Any method with exactly three parameters counts, whatever their types, including
                 // static and inherited public ones.
-                bool bres = (methodInfo.GetParameters().Length == 3);
-                if(bres)
+                if(methodInfo.GetParameters().Length == 3)
                   m_arrPlugin.Add(strAssyName + ":" + tp.FullName + ":" + methodInfo.Name);
               }
             }

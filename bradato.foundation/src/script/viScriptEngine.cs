@@ -216,8 +216,7 @@ namespace bradato.foundation.script
 				method_args[0] = id;
 				method_args[1] = inputData;
 				// Script exceptions arrive wrapped in TargetInvocationException.
-				object result = m_methodInfo.Invoke(m_objectInstance, method_args);
-				return result;
+				return m_methodInfo.Invoke(m_objectInstance, method_args);
 			}
 			catch(Exception err)
 			{
