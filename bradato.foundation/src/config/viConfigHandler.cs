@@ -42,26 +42,26 @@ namespace bradato.foundation.config
     {
       XmlDocument xml = new XmlDocument();
       xml.XmlResolver = null;
-      String m_cpath = _configurationPath;
+      String configPath = _configurationPath;
 
       try
       {
         //See if the file by the name of configPath exists, if it doesn't create it from scratch.
-        if (! File.Exists(m_cpath))
+        if (! File.Exists(configPath))
         {
-          using (StreamWriter tempADD = new StreamWriter(m_cpath))
+          using (StreamWriter writer = new StreamWriter(configPath))
           {
-            tempADD.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
-            tempADD.WriteLine("<configuration>");
-            tempADD.WriteLine("  <appSettings>");
-            tempADD.WriteLine("  </appSettings>");
-            tempADD.WriteLine("</configuration>");
+            writer.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
+            writer.WriteLine("<configuration>");
+            writer.WriteLine("  <appSettings>");
+            writer.WriteLine("  </appSettings>");
+            writer.WriteLine("</configuration>");
 
-            tempADD.Close();
+            writer.Close();
           }
         }
         //Load the configuration file
-        xml.Load(m_cpath);
+        xml.Load(configPath);
         //Update the value of the key with the new one.
         XmlNode e = xml.SelectSingleNode("/configuration/appSettings/add[@key = '" + key + "']");
 
@@ -71,7 +71,7 @@ namespace bradato.foundation.config
         else
         {
           //if the Node (i.e. the Key in the section) does not already exist add it into the appSettings.
-          XmlNode tempNODE = xml.SelectSingleNode("/configuration/appSettings");
+          XmlNode appSettings = xml.SelectSingleNode("/configuration/appSettings");
           XmlNode newNODE = xml.CreateElement("add");
           XmlAttribute keyValue = xml.CreateAttribute("key");
           keyValue.Value = key;
@@ -80,15 +80,15 @@ namespace bradato.foundation.config
 
           newNODE.Attributes.Append(keyValue);
           newNODE.Attributes.Append(valVal);
-          tempNODE.AppendChild(newNODE);
+          appSettings.AppendChild(newNODE);
         }
 
         // this removes the 8 leading patharackters of a file URL that are erroneously included.
-        if (m_cpath.StartsWith("file:///"))
-          m_cpath = m_cpath.Remove(0, 8);
+        if (configPath.StartsWith("file:///"))
+          configPath = configPath.Remove(0, 8);
 
         //Save the file.
-        xml.Save(m_cpath);
+        xml.Save(configPath);
 
         xml = null;
       }
@@ -125,7 +125,7 @@ namespace bradato.foundation.config
     {
       XmlDocument xml = new XmlDocument();
       xml.XmlResolver = null;
-      String robot_configPath = _configurationPath;
+      String configPath = _configurationPath;
 
       // A missing file gives the default without showing any message.
       if (! File.Exists(_configurationPath))
@@ -135,7 +135,7 @@ namespace bradato.foundation.config
 
       try
       {
-        xml.Load(robot_configPath);
+        xml.Load(configPath);
 
         XmlNode node = xml.SelectSingleNode("/configuration/appSettings/add[@key = '" + key + "']");
 
