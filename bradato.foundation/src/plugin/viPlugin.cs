@@ -39,7 +39,7 @@ namespace bradato.foundation.plugin
 
 	public class viAddInEngine
 	{
-		Dictionary<string, viIAddIn> _addInTypes = new Dictionary<string, viIAddIn>();
+		Dictionary<string, viIAddIn> _addIns = new Dictionary<string, viIAddIn>();
 		public viAddInEngine()
 		{
 		}
@@ -69,11 +69,11 @@ namespace bradato.foundation.plugin
 					if (type.IsClass && typeof(viIAddIn).IsAssignableFrom(type))
 					{
 						// Supports Reflection
-						viIAddIn addInType = (viIAddIn)Activator.CreateInstance(type);
+						viIAddIn addIn = (viIAddIn)Activator.CreateInstance(type);
 						// Only add-ins whose Load returns true are registered. A duplicate Id
 						// makes Dictionary.Add throw.
-						if (addInType.Load()) // load sucessful return has to be true;
-							_addInTypes.Add(addInType.Id, addInType);
+						if (addIn.Load()) // load sucessful return has to be true;
+							_addIns.Add(addIn.Id, addIn);
 					}
 				}
 			}
@@ -82,32 +82,32 @@ namespace bradato.foundation.plugin
 		public void Run(string id)
 		{
 			// Unknown ids are ignored.
-			if (_addInTypes.ContainsKey(id))
+			if (_addIns.ContainsKey(id))
 			{
-				viIAddIn addIn = _addInTypes[id];
+				viIAddIn addIn = _addIns[id];
 				addIn.Run();
 			}
 		}
 
 		public void Unload(string id, bool remove)
 		{
-			if (_addInTypes.ContainsKey(id))
+			if (_addIns.ContainsKey(id))
 			{
-				viIAddIn addIn = _addInTypes[id];
+				viIAddIn addIn = _addIns[id];
 				addIn.Unload();
 				if(remove)
-					_addInTypes.Remove(id);
+					_addIns.Remove(id);
 			}
 		}
 		public void UnloadAll()
 		{
-			foreach (string id in _addInTypes.Keys)
+			foreach (string id in _addIns.Keys)
 			{
 				// Entries are not removed here because the dictionary is being enumerated; Clear
 				// follows.
 				Unload(id, false);
 			}
-			_addInTypes.Clear();
+			_addIns.Clear();
 		}
 	}
 }
