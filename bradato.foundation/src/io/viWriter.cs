@@ -18,7 +18,7 @@ namespace bradato.foundation.io
 		public void Dispose()
 		{
 			Dispose(true);
-			GC.SuppressFinalize(this);;
+			GC.SuppressFinalize(this);
 		}
 
 		private void Dispose(bool disposing)
